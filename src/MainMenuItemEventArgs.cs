@@ -1,0 +1,7 @@
+/// <summary>
+/// Menu event that also names the chosen main menu item.
+/// </summary>
+public class MainMenuItemEventArgs : MenuEventArgs
+{
+	public MainMenuItem MainMenuItem { get; set; }
+}

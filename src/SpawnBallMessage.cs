@@ -1,0 +1,9 @@
+/// <summary>
+/// Request to spawn the ball; the message has no fields.
+/// </summary>
+public class SpawnBallMessage
+{
+    public SpawnBallMessage()
+    {
+    }
+}
