@@ -249,7 +249,7 @@ public class BallBehaviour : MonoBehaviour
         _expectedVelocityMagnitude = new ExpectedVelocityMagnitude(message.ExpectedVelocityMagnitudeOriginalValue);
         _firstPudHitOccured = false;
         _trailRenderer.enabled = true;
-        _trailRenderer.material = GameControllerBehaviour.BallMaterials[PowerupType.Classic];
+        _trailRenderer.material = GameControllerBehaviour.BallMaterials[PowerupType.None];
     }
 
     private void MatchMessageTransciever_BallDataOnCollisionWithPudReceived(object sender, EventArgs<BallDataOnCollisionWithPudMessage> e)
@@ -343,7 +343,7 @@ public class BallBehaviour : MonoBehaviour
             _rigidbody2D.velocity = initialDirection * _expectedVelocityMagnitude.OriginalValue;
             _firstPudHitOccured = false;
             _trailRenderer.enabled = true;
-            _trailRenderer.material = GameControllerBehaviour.BallMaterials[PowerupType.Classic];
+            _trailRenderer.material = GameControllerBehaviour.BallMaterials[PowerupType.None];
 
             // Clients are sent the velocity and the unslowed base so their expected magnitude
             // matches the server's.

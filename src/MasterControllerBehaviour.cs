@@ -7,18 +7,7 @@ using GooglePlayGames.BasicApi.Multiplayer;
 
 using UnityEngine;
 
-using MyCompany.Brimeno.Google.GoogleAnalytics;
-using MyCompany.Brimeno.Unity;
-using MyCompany.Brimeno.Networking;
-using MyCompany.Brimeno.Util;
-using MyCompany.Brimeno.Util.Internals;
-using MyCompany.Brimeno.UnityGameFramework.Managers;
-using MyCompany.Brimeno.UnityGameFramework.Networking;
-using MyCompany.Brimeno.Unity.SocialPlatform.Google.MultiPlayer.RealTime;
-using MyCompany.Brimeno.Unity.SocialPlatform.Google.MultiPlayer.RealTime.LobbyService.Client;
-using MyCompany.Renmis.Managers;
-using MyCompany.Renmis.Mathematics;
-using MyCompany.Renmis.Util.Internals;
+using Mathematics;
 
 public class MasterControllerBehaviour : MonoBehaviour
 {
@@ -739,7 +728,7 @@ public class MasterControllerBehaviour : MonoBehaviour
     {
         InternalDebug.Log(DebugLogLevel.Debug, DebugLogTag.Networking, string.Format("gameControllerBehaviour_NetworkMatchSetupFailed({0})", e.Code));
 
-        if (e.Code == NetworkMatchSetupErrorCode.Default)
+        if (e.Code == NetworkMatchSetupFailedCode.GoogleOnRoomConnectedFailed)
         {
             cancelLoadingControllerBehaviour.SetHeader("Failed");
             cancelLoadingControllerBehaviour.SetDescription("Cannot connect with opponent. Try again.");

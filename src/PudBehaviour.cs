@@ -195,7 +195,7 @@ public class PudBehaviour : MonoBehaviour
 			var spriteName = _rendererObjectSpriteRenderer.sprite.name;
 
 			int spriteNameIndex;
-			if (_powerup.Type == PowerupType.Kingpin)
+			if (_powerup.Type == PowerupType.Boss)
 			{
 				spriteNameIndex = 0;
 			}
@@ -367,28 +367,28 @@ public class PudBehaviour : MonoBehaviour
 					SetCrazyBall(0);
 					break;
 				}
-			case PowerupType.FatAss:
+			case PowerupType.Size:
 				{
 					SetFatAss(_powerup.Level);
 					SetSpeedBall(0);
 					SetCrazyBall(0);
 					break;
 				}
-			case PowerupType.SpeedBall:
+			case PowerupType.Speed:
 				{
 					SetFatAss(0);
 					SetSpeedBall(_powerup.Level);
 					SetCrazyBall(0);
 					break;
 				}
-			case PowerupType.CrazyBall:
+			case PowerupType.Spin:
 				{
 					SetFatAss(0);
 					SetSpeedBall(0);
 					SetCrazyBall(_powerup.Level);
 					break;
 				}
-			case PowerupType.Kingpin:
+			case PowerupType.Boss:
 				{
 					SetFatAss(3);
 					SetSpeedBall(3);
@@ -409,7 +409,7 @@ public class PudBehaviour : MonoBehaviour
 		else
 		{
 			int currentFramesDictionaryIndex;
-			if (_powerup.Type == PowerupType.Kingpin)
+			if (_powerup.Type == PowerupType.Boss)
 			{
 				currentFramesDictionaryIndex = 0;
 			}

@@ -18,7 +18,7 @@ public class PudSpriteLoader
 		
 		foreach (CourtSide courtSide in courtSides)
 		{
-			if (courtSide == CourtSide.Unknown)
+			if (courtSide == CourtSide.Undefined)
 				continue;
 			
 			var partialMap = new Dictionary<PowerupType, Sprite[][]>();
@@ -26,10 +26,10 @@ public class PudSpriteLoader
 			
 			foreach (PowerupType powerupType in croupowerupTypests)
 			{
-				if (powerupType == PowerupType.Unknown)
+				if (powerupType == PowerupType.None)
 					continue;
 				
-				int maxLevel = powerupType == PowerupType.Kingpin ? 1 : 3;
+				int maxLevel = powerupType == PowerupType.Boss ? 1 : 3;
 				
 				var powerupLevelSprites = new Sprite[maxLevel][];
 				partialMap.Add(powerupType, powerupLevelSprites);
@@ -38,7 +38,7 @@ public class PudSpriteLoader
 				{
 					var tmpLevel = powerupLevel + 1;
 					
-					var maxAnimationFrameIndex = powerupType == PowerupType.Kingpin ? 1 : 5;
+					var maxAnimationFrameIndex = powerupType == PowerupType.Boss ? 1 : 5;
 					
 					var frameAnimationSprites = new Sprite[maxAnimationFrameIndex];
 					powerupLevelSprites[powerupLevel] = frameAnimationSprites;
@@ -82,10 +82,10 @@ public class PudSpriteLoader
 	{
 		switch (powerupType)
 		{
-			case PowerupType.FatAss:		return "size";
-			case PowerupType.SpeedBall:		return "speed";
-			case PowerupType.CrazyBall:		return "spin";
-			case PowerupType.Kingpin:		return "boss";
+			case PowerupType.Size:		return "size";
+			case PowerupType.Speed:		return "speed";
+			case PowerupType.Spin:		return "spin";
+			case PowerupType.Boss:		return "boss";
 			default:						throw new InvalidOperationException("Incorrect powerup type.");
 		}
 	}

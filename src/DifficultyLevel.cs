@@ -1,0 +1,8 @@
+public enum DifficultyLevel
+{
+	Easy,
+	Medium,
+	Hard,
+	Impossible,
+	FakeOnline
+}

@@ -1,0 +1,6 @@
+using System;
+
+public interface ITransitionFactory
+{
+	Transition Create(int id, State targetState, Func<bool> condition);
+}

@@ -1,0 +1,9 @@
+public enum MatchState
+{
+	Initialize,
+	MatchStart,
+	Preparation,
+	Play,
+	Goal,
+	Pause
+}

@@ -1,0 +1,5 @@
+public enum MatchTouchSourceId
+{
+	Screen,
+	Generator
+}

@@ -1,0 +1,4 @@
+public struct PudNetworkRigidbody2DSyncState
+{
+	public double Timestamp;
+}

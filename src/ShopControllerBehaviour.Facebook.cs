@@ -1,0 +1,6 @@
+public partial class ShopControllerBehaviour
+{
+  private void LikeOnFacebook() {
+    this.Game.Link.ShareAppOnFacebook();
+  }
+}

@@ -1,0 +1,6 @@
+public enum TouchInfoCoordinateType
+{
+	Undefined = 0,
+	Screen,
+	World
+}

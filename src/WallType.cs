@@ -1,0 +1,6 @@
+public enum WallType : byte
+{
+	Undefined = 0,
+	Top = 1,
+	Bottom = 2
+}
