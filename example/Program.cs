@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The start: builds a scene in code and drives the stand-in engine's frame loop from typed
+/// commands, one a line (see README).
+/// </summary>
+public class Program
+{
+	readonly bool _paddleTest;
+	readonly Dictionary<int, Vector2> _fingers = new Dictionary<int, Vector2>();
+	readonly Dictionary<int, TouchPhase> _phases = new Dictionary<int, TouchPhase>();
+
+	public Program(bool paddleTest)
+	{
+		_paddleTest = paddleTest;
+		if (paddleTest)
+			PaddleTestScene.Build();
+		else
+			MainScene.Build();
+	}
+
+	public static void Main(string[] args)
+	{
+		var program = new Program(args.Length > 1 && args[0] == "--scene" && args[1] == "paddle-test");
+		string line;
+		while (!Application.QuitRequested && (line = Console.ReadLine()) != null)
+		{
+			if (line.Trim() == "quit")
+				break;
+			Console.Write(program.Execute(line));
+		}
+		PlayerPrefs.Save();
+	}
+
+	/// <summary>
+	/// Runs one command and returns what it prints.
+	/// </summary>
+	public string Execute(string line)
+	{
+		var words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0)
+			return "";
+		try
+		{
+			switch (words[0])
+			{
+				case "wait": Wait(Number(words[1])); return "";
+				case "press": return Press(words[1], words[2], words.Length > 3 ? words[3] : null);
+				case "touch": return Finger(words, TouchPhase.Began);
+				case "move": return Finger(words, TouchPhase.Moved);
+				case "release": return Finger(words, TouchPhase.Ended);
+				case "key":
+					Input.PressKey(KeyCode.Escape);
+					Frame();
+					return "";
+				case "screen": return Screen();
+				default: return "unknown command: " + words[0] + "\n";
+			}
+		}
+		catch (Exception e)
+		{
+			return "error: " + e.Message + "\n";
+		}
+	}
+
+	static float Number(string text)
+	{
+		return float.Parse(text, CultureInfo.InvariantCulture);
+	}
+
+	void Wait(float seconds)
+	{
+		int frames = Math.Max(1, (int)Math.Round(seconds / Engine.FrameTime));
+		for (int i = 0; i < frames && !Application.QuitRequested; i++)
+			Frame();
+	}
+
+	/// <summary>
+	/// One frame with the fingers as they are now: one finger is the left mouse button; with a
+	/// second finger down, all of them are screen touches.
+	/// </summary>
+	void Frame()
+	{
+		if (_paddleTest || _fingers.Count > 1 || _fingers.Keys.Any(id => id != 1))
+		{
+			Input.SetTouches(_fingers.Select(f => new Touch { fingerId = f.Key, phase = _phases[f.Key], position = f.Value, deltaTime = Engine.FrameTime }).ToArray());
+		}
+		else
+		{
+			Input.SetTouches();
+			Vector2 position;
+			bool down = _fingers.TryGetValue(1, out position) && _phases[1] != TouchPhase.Ended;
+			Input.SetMouse(_fingers.Count > 0 ? (Vector3)position : Input.mousePosition, down);
+		}
+		Engine.Frame();
+		foreach (var id in _fingers.Keys.ToList())
+		{
+			if (_phases[id] == TouchPhase.Ended)
+				_fingers.Remove(id);
+			else
+				_phases[id] = TouchPhase.Stationary;
+		}
+		if (_fingers.Count == 0 && !_paddleTest)
+			Input.SetMouse(Input.mousePosition, false);
+	}
+
+	string Finger(string[] words, TouchPhase phase)
+	{
+		int finger = 1;
+		if (phase == TouchPhase.Ended)
+		{
+			if (words.Length > 1)
+				finger = int.Parse(words[1]);
+		}
+		else
+		{
+			_fingers[finger = words.Length > 3 ? int.Parse(words[3]) : 1] = new Vector2(Number(words[1]), Number(words[2]));
+		}
+		if (!_fingers.ContainsKey(finger))
+			return "no finger " + finger + " is down\n";
+		_phases[finger] = phase;
+		Frame();
+		return "";
+	}
+
+	/// <summary>
+	/// A UI button press: calls that public method of the behaviour on that object.
+	/// </summary>
+	static string Press(string objectName, string methodName, string argument)
+	{
+		var target = Engine.Find(objectName);
+		if (target == null)
+			return "no object " + objectName + "\n";
+		foreach (var behaviour in target.GetComponents<MonoBehaviour>())
+		{
+			var method = behaviour.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+				.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == (argument == null ? 0 : 1));
+			if (method == null)
+				continue;
+			var arguments = argument == null ? new object[0]
+				: new[] { Convert.ChangeType(argument, method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
+			method.Invoke(behaviour, arguments);
+			Engine.Frame();
+			return "";
+		}
+		return "no method " + methodName + " on " + objectName + "\n";
+	}
+
+	/// <summary>
+	/// What a player would see: the active menus with their texts, the goal posts, the wallet,
+	/// the versus screen, the debug console, and where the ball and paddles are.
+	/// </summary>
+	public static string Screen()
+	{
+		var s = new StringBuilder();
+		foreach (var menu in Engine.Objects.Select(o => o.GetComponent<MenuControllerBehaviour>()).Where(m => m != null && m.gameObject.activeInHierarchy))
+			s.AppendLine("menu " + menu.gameObject.name + ": " + Describe(menu.gameObject));
+		foreach (var post in Engine.Objects.Select(o => o.GetComponent<GoalPostBehaviour>()).Where(p => p != null))
+		{
+			var sprite = post.scoreObject.GetComponent<SpriteRenderer>().sprite;
+			s.AppendLine(post.gameObject.name + ": " + (sprite != null ? sprite.name : "-") + (post.winnerIcon.activeSelf ? " WINNER" : ""));
+		}
+		var wallet = Engine.Objects.Select(o => o.GetComponent<WalletControllerBehaviour>()).FirstOrDefault(w => w != null);
+		if (wallet != null)
+			s.AppendLine("wallet: coins " + wallet.coinsValueText.text + ", diamonds " + GameManager.Instance.Wallet.Diamonds + ", player \"" + wallet.userNameText.text + "\"");
+		var versus = Engine.Objects.Select(o => o.GetComponent<VersusControllerBehaviour>()).FirstOrDefault(v => v != null);
+		if (versus != null && versus.GetComponent<Animator>().GetBool("isActive"))
+			s.AppendLine("versus: " + SpriteName(versus.playerLeftFlag) + " vs " + SpriteName(versus.playerRightFlag));
+		var console = Engine.Objects.Select(o => o.GetComponent<DebugConsoleBehaviour>()).FirstOrDefault(c => c != null);
+		if (console != null && !string.IsNullOrEmpty(console.text.text))
+			s.AppendLine("console: " + console.text.text.Replace(Environment.NewLine, " | "));
+		foreach (var body in Engine.Objects.Where(o => o.activeInHierarchy && o.GetComponent<Rigidbody2D>() != null))
+			s.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0}: position ({1:0.00}, {2:0.00}) velocity ({3:0.00}, {4:0.00}) rotation {5:0.0}",
+				body.name, body.transform.position.x, body.transform.position.y,
+				body.rigidbody2D.velocity.x, body.rigidbody2D.velocity.y, body.rigidbody2D.rotation));
+		return s.ToString();
+	}
+
+	static string SpriteName(Image image)
+	{
+		return image.sprite != null ? image.sprite.name : "-";
+	}
+
+	static string Describe(GameObject menu)
+	{
+		var parts = new List<string>();
+		foreach (var component in menu.transform.GetComponentsInChildren<Component>())
+		{
+			if (!component.gameObject.activeInHierarchy)
+				continue;
+			var text = component as Text;
+			var button = component as Button;
+			if (text != null && !string.IsNullOrEmpty(text.text))
+				parts.Add(text.gameObject.name + "=\"" + text.text + "\"");
+			else if (button != null)
+				parts.Add("[" + button.gameObject.name + (button.interactable ? "" : " disabled") + "]");
+		}
+		return string.Join(" ", parts);
+	}
+}

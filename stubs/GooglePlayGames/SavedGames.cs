@@ -1,0 +1,168 @@
+// Stand-in for the Google Play games services plug-in's saved games (GooglePlayGames.BasicApi.SavedGame), plain, not
+// the real plug-in: each saved game is a file <GAME_PREFS_DIR>/savedgames/<filename>.sav (default folder ./prefs);
+// its timestamp is the file's last write time (DateTime.MinValue while the file does not exist).
+using System;
+using System.Globalization;
+using System.IO;
+
+namespace GooglePlayGames.BasicApi.SavedGame
+{
+    public enum SavedGameRequestStatus { Success = 1, TimeoutError = -1, InternalError = -2, AuthenticationError = -3, BadInputError = -4 }
+
+    public enum DataSource { ReadCacheOrNetwork = 1, ReadNetworkOnly = 2 }
+
+    public enum ConflictResolutionStrategy { UseLongestPlaytime = 1, UseOriginal = 2, UseUnmerged = 3 }
+
+    public interface ISavedGameMetadata
+    {
+        DateTime LastModifiedTimestamp { get; }
+    }
+
+    public interface ISavedGameClient
+    {
+        void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy,
+            Action<SavedGameRequestStatus, ISavedGameMetadata> callback);
+        void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback);
+        void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData,
+            Action<SavedGameRequestStatus, ISavedGameMetadata> callback);
+    }
+
+    public struct SavedGameMetadataUpdate
+    {
+        private readonly string _description;
+        private readonly TimeSpan? _playedTime;
+
+        private SavedGameMetadataUpdate(Builder builder)
+        {
+            _description = builder.Description;
+            _playedTime = builder.PlayedTime;
+        }
+
+        public string UpdatedDescription { get { return _description; } }
+        public TimeSpan? UpdatedPlayedTime { get { return _playedTime; } }
+
+        public struct Builder
+        {
+            internal string Description;
+            internal TimeSpan? PlayedTime;
+
+            public Builder WithUpdatedPlayedTime(TimeSpan newPlayedTime)
+            {
+                PlayedTime = newPlayedTime;
+                return this;
+            }
+
+            public Builder WithUpdatedDescription(string description)
+            {
+                Description = description;
+                return this;
+            }
+
+            public SavedGameMetadataUpdate Build()
+            {
+                return new SavedGameMetadataUpdate(this);
+            }
+        }
+    }
+
+    /// <summary>The metadata of one saved-game file.</summary>
+    public class FileSavedGameMetadata : ISavedGameMetadata
+    {
+        internal FileSavedGameMetadata(string filename, string path, DateTime lastModified, string description, TimeSpan played)
+        {
+            Filename = filename;
+            FilePath = path;
+            LastModifiedTimestamp = lastModified;
+            Description = description;
+            TotalTimePlayed = played;
+        }
+
+        public string Filename { get; private set; }
+        public string FilePath { get; private set; }
+        public DateTime LastModifiedTimestamp { get; private set; }
+        public string Description { get; private set; }
+        public TimeSpan TotalTimePlayed { get; private set; }
+    }
+
+    /// <summary>Saved games kept as files; callbacks come on the main thread at the start of the next engine frame.</summary>
+    internal sealed class FileSavedGameClient : ISavedGameClient
+    {
+        public static string Folder
+        {
+            get
+            {
+                string dir = Environment.GetEnvironmentVariable("GAME_PREFS_DIR");
+                if (string.IsNullOrEmpty(dir))
+                    dir = Path.Combine(Directory.GetCurrentDirectory(), "prefs");
+                return Path.Combine(dir, "savedgames");
+            }
+        }
+
+        private static bool SignedIn { get { return PlayGamesPlatform.Instance.localUser.authenticated; } }
+
+        public void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy,
+            Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
+        {
+            SavedGameRequestStatus status = Check(filename);
+            FileSavedGameMetadata metadata = null;
+            if (status == SavedGameRequestStatus.Success)
+            {
+                string path = Path.Combine(Folder, filename + ".sav");
+                DateTime stamp = File.Exists(path) ? File.GetLastWriteTime(path) : DateTime.MinValue;
+                metadata = new FileSavedGameMetadata(filename, path, stamp, null, TimeSpan.Zero);
+                Console.WriteLine("[play] saved game " + filename + " opened (" + (File.Exists(path)
+                    ? "last written " + stamp.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : "new") + ")");
+            }
+            if (callback != null)
+                PlayGamesPlatform.Post(() => callback(status, metadata));
+        }
+
+        public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback)
+        {
+            var file = metadata as FileSavedGameMetadata;
+            SavedGameRequestStatus status = file == null ? SavedGameRequestStatus.BadInputError : Check(file.Filename);
+            byte[] data = null;
+            if (status == SavedGameRequestStatus.Success)
+            {
+                try { data = File.Exists(file.FilePath) ? File.ReadAllBytes(file.FilePath) : new byte[0]; }
+                catch (IOException) { status = SavedGameRequestStatus.InternalError; }
+            }
+            if (completedCallback != null)
+                PlayGamesPlatform.Post(() => completedCallback(status, data));
+        }
+
+        public void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData,
+            Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
+        {
+            var file = metadata as FileSavedGameMetadata;
+            SavedGameRequestStatus status = file == null ? SavedGameRequestStatus.BadInputError : Check(file.Filename);
+            FileSavedGameMetadata written = null;
+            if (status == SavedGameRequestStatus.Success)
+            {
+                byte[] data = updatedBinaryData ?? new byte[0];
+                try
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(file.FilePath));
+                    File.WriteAllBytes(file.FilePath, data);
+                    written = new FileSavedGameMetadata(file.Filename, file.FilePath, File.GetLastWriteTime(file.FilePath),
+                        updateForMetadata.UpdatedDescription ?? file.Description,
+                        updateForMetadata.UpdatedPlayedTime ?? file.TotalTimePlayed);
+                    Console.WriteLine("[play] saved game " + file.Filename + " written (" + data.Length + " bytes)");
+                }
+                catch (IOException) { status = SavedGameRequestStatus.InternalError; }
+                catch (UnauthorizedAccessException) { status = SavedGameRequestStatus.InternalError; }
+            }
+            if (callback != null)
+                PlayGamesPlatform.Post(() => callback(status, written));
+        }
+
+        private static SavedGameRequestStatus Check(string filename)
+        {
+            if (!SignedIn)
+                return SavedGameRequestStatus.AuthenticationError;
+            if (string.IsNullOrEmpty(filename) || filename.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || filename.StartsWith("."))
+                return SavedGameRequestStatus.BadInputError;
+            return SavedGameRequestStatus.Success;
+        }
+    }
+}

@@ -1,0 +1,85 @@
+// Stand-in for the Unity engine's assets, rendering, animation and audio (plain, not the real engine): these only
+// hold what is set (nothing is drawn or played); AudioSource counts Play calls, Animator records triggers.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        public Texture2D() { }
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture != null ? texture.name : "" };
+        }
+    }
+
+    public class Material : Object { }
+
+    public class AudioClip : Object
+    {
+        float _length = 1f;
+        /// <summary>Seconds (default 1).</summary>
+        public float length { get { return _length; } set { _length = value; } }
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+        float _speed = 1f;
+        /// <summary>Host record: every trigger set so far, in order.</summary>
+        public List<string> Triggers = new List<string>();
+
+        public float speed { get { return _speed; } set { _speed = value; } }
+        public void SetTrigger(string name) { Triggers.Add(name); }
+        public void SetInteger(string name, int value) { _values[name] = value; }
+        public void SetBool(string name, bool value) { _values[name] = value; }
+        public void SetFloat(string name, float value) { _values[name] = value; }
+        public int GetInteger(string name) { object v; return _values.TryGetValue(name, out v) && v is int ? (int)v : 0; }
+        public bool GetBool(string name) { object v; return _values.TryGetValue(name, out v) && v is bool && (bool)v; }
+        public float GetFloat(string name) { object v; return _values.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        float _volume = 1f;
+        /// <summary>Host record: how many times Play was called.</summary>
+        public int PlayCount;
+        public bool mute { get; set; }
+        public AudioClip clip { get; set; }
+        public float volume { get { return _volume; } set { _volume = value; } }
+        public bool loop { get; set; }
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = true; PlayCount++; }
+        public void Stop() { isPlaying = false; }
+    }
+
+    public class Renderer : Component
+    {
+        bool _enabled = true;
+        public bool enabled { get { return _enabled; } set { _enabled = value; } }
+        public Material material { get; set; }
+        public string sortingLayerName { get; set; }
+        public int sortingOrder { get; set; }
+    }
+
+    public class TrailRenderer : Renderer { }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+    }
+}
