@@ -3,7 +3,7 @@ using static SceneBuilder;
 
 /// <summary>
 /// The paddle test scene: one test paddle on the left driven by screen touches through the input
-/// controller, a ball served by the paddle's script, and a wall on the right to bounce from.
+/// controller, a ball served by the paddle's script, and walls on both ends to bounce from.
 /// </summary>
 public static class PaddleTestScene
 {
@@ -13,8 +13,8 @@ public static class PaddleTestScene
 		camera.transform.position = new Vector3(0f, 0f, -10f);
 		camera.AddComponent<Camera>().orthographicSize = 3.2f;
 
-		var wall = Create("WallRight", 5.5f, 0f);
-		wall.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 8f);
+		Create("WallLeft", -5.5f, 0f).AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 8f);
+		Create("WallRight", 5.5f, 0f).AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 8f);
 
 		var ball = Create("Ball", 0f, 0f);
 		ball.AddComponent<Rigidbody2D>();

@@ -16,6 +16,7 @@ public class Program
 	readonly bool _paddleTest;
 	readonly Dictionary<int, Vector2> _fingers = new Dictionary<int, Vector2>();
 	readonly Dictionary<int, TouchPhase> _phases = new Dictionary<int, TouchPhase>();
+	readonly Dictionary<int, Vector2> _lastPositions = new Dictionary<int, Vector2>();
 
 	public Program(bool paddleTest)
 	{
@@ -90,7 +91,8 @@ public class Program
 	{
 		if (_paddleTest || _fingers.Count > 1 || _fingers.Keys.Any(id => id != 1))
 		{
-			Input.SetTouches(_fingers.Select(f => new Touch { fingerId = f.Key, phase = _phases[f.Key], position = f.Value, deltaTime = Engine.FrameTime }).ToArray());
+			Input.SetTouches(_fingers.Select(f => new Touch { fingerId = f.Key, phase = _phases[f.Key], position = f.Value,
+				deltaPosition = _lastPositions.ContainsKey(f.Key) ? f.Value - _lastPositions[f.Key] : Vector2.zero, deltaTime = Engine.FrameTime }).ToArray());
 		}
 		else
 		{
@@ -102,6 +104,7 @@ public class Program
 		Engine.Frame();
 		foreach (var id in _fingers.Keys.ToList())
 		{
+			_lastPositions[id] = _fingers[id];
 			if (_phases[id] == TouchPhase.Ended)
 				_fingers.Remove(id);
 			else
@@ -125,6 +128,8 @@ public class Program
 		}
 		if (!_fingers.ContainsKey(finger))
 			return "no finger " + finger + " is down\n";
+		if (phase == TouchPhase.Began)
+			_lastPositions.Remove(finger);
 		_phases[finger] = phase;
 		Frame();
 		return "";

@@ -150,6 +150,8 @@ namespace GooglePlayGames
             hub.BeginAccepting();
         }
 
+        public string MemberId { get { return _member.Id; } }
+
         public override bool IsHub { get { return true; } }
         public override void Send(byte[] payload) { if (!Closed) _hub.Handle(_member, payload); }
         public override void Close() { Closed = true; _hub.Stop(); }
@@ -209,6 +211,12 @@ namespace GooglePlayGames
             }
             _selfName = PlayGamesPlatform.Instance.localUser.userName ?? "";
             _link.Send(RoomWire.Make(RoomFrame.Hello, _selfName));
+            var local = _link as LocalRoomLink;
+            if (local != null)
+            {
+                _selfId = local.MemberId;
+                Console.WriteLine("[room] hub started on 127.0.0.1:" + _port + " as " + _selfId);
+            }
             return true;
         }
 
@@ -304,8 +312,7 @@ namespace GooglePlayGames
             {
                 case RoomFrame.Welcome:
                     _selfId = r.ReadString();
-                    Console.WriteLine(link.IsHub ? "[room] hub started on 127.0.0.1:" + _port + " as " + _selfId
-                        : "[room] joined the hub on 127.0.0.1:" + _port + " as " + _selfId);
+                    if (!link.IsHub) Console.WriteLine("[room] joined the hub on 127.0.0.1:" + _port + " as " + _selfId);
                     break;
                 case RoomFrame.Progress:
                 {
@@ -382,14 +389,12 @@ namespace GooglePlayGames
             }
             if (state == State.InRoom)
             {
+                // As for a peer that quit: the room stays open (self only) until the game's LeaveRoom gives
+                // OnLeftRoom; an OnLeftRoom now would reset the game's role while its match still runs.
                 string[] peers = PeerIds;
-                _state = State.Idle;
-                _participants = new List<Participant>();
-                if (listener != null)
-                {
-                    if (peers.Length > 0) listener.OnPeersDisconnected(peers);
-                    listener.OnLeftRoom();
-                }
+                _participants.RemoveAll(p => p.ParticipantId != _selfId);
+                foreach (string id in peers) Console.WriteLine("[room] " + id + " left the room");
+                if (peers.Length > 0 && listener != null) listener.OnPeersDisconnected(peers);
             }
             else if (Waiting)
                 Fail(listener, "lost the hub");
