@@ -33,7 +33,12 @@ public static class MainScene
 		input.touchableObjects = new GameObject[0];
 		input.touchableObjectsControllers = new int[0];
 
-		var game = Create("GameController").AddComponent<GameControllerBehaviour>();
+		var gameObject = Create("GameController");
+		var stadium = gameObject.AddComponent<AudioSource>();
+		stadium.clip = NewClip("stadium");
+		stadium.loop = true;
+		stadium.mute = true;
+		var game = gameObject.AddComponent<GameControllerBehaviour>();
 		game.ballObjectPrefab = BallPrefab();
 		game.pudLeftObjectPrefab = PudPrefab("PudLeft", "left");
 		game.pudRightObjectPrefab = PudPrefab("PudRight", "right");
@@ -70,8 +75,12 @@ public static class MainScene
 		master.gameControllerBehaviour = game;
 		master.mainMenuControllerBehaviour = Menu<MainMenuControllerBehaviour>("MainMenu");
 		master.optionsControllerBehaviour = Menu<OptionsControllerBehaviour>("Options");
+		// The toggles start as authored: off shown, on hidden (ToggleControlBehaviour syncs only on a change).
+		master.optionsControllerBehaviour.soundToggleControl.onObject.SetActive(false);
+		master.optionsControllerBehaviour.vibrationToggleControl.onObject.SetActive(false);
 		master.pauseControllerBehaviour = Menu<PauseControllerBehaviour>("Pause");
 		master.resultControllerBehaviour = Menu<ResultControllerBehaviour>("Result");
+		master.resultControllerBehaviour.newRecordScore.gameObject.SetActive(false);
 		master.restartGameControllerBehaviour = Menu<ConfirmationControllerBehaviour>("Confirmation");
 		master.chooseGameControllerBehaviour = Menu<ChooseGameControllerBehaviour>("ChooseGame");
 		master.profileControllerBehaviour = Menu<ProfileControllerBehaviour>("Profile");

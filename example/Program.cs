@@ -29,6 +29,9 @@ public class Program
 
 	public static void Main(string[] args)
 	{
+		var seed = Environment.GetEnvironmentVariable("GAME_RANDOM_SEED");
+		if (!string.IsNullOrEmpty(seed))
+			UnityEngine.Random.seed = int.Parse(seed);
 		var program = new Program(args.Length > 1 && args[0] == "--scene" && args[1] == "paddle-test");
 		string line;
 		while (!Application.QuitRequested && (line = Console.ReadLine()) != null)
@@ -67,7 +70,9 @@ public class Program
 		}
 		catch (Exception e)
 		{
-			return "error: " + e.Message + "\n";
+			if (e is TargetInvocationException && e.InnerException != null)
+				e = e.InnerException;
+			return "error: " + e.GetType().Name + ": " + e.Message + (Environment.GetEnvironmentVariable("GAME_TRACE") == "1" ? "\n" + e.StackTrace : "") + "\n";
 		}
 	}
 
@@ -181,6 +186,10 @@ public class Program
 		var console = Engine.Objects.Select(o => o.GetComponent<DebugConsoleBehaviour>()).FirstOrDefault(c => c != null);
 		if (console != null && !string.IsNullOrEmpty(console.text.text))
 			s.AppendLine("console: " + console.text.text.Replace(Environment.NewLine, " | "));
+		var sources = Engine.Objects.SelectMany(o => o.GetComponents<AudioSource>()).Where(a => a.clip != null && a.enabled).ToList();
+		if (sources.Count > 0)
+			s.AppendLine("sound: " + string.Join(", ", sources.Where(a => a.loop).Select(a => a.clip.name + (a.mute ? " muted" : " on")))
+				+ "; playing: " + string.Join(", ", sources.Where(a => !a.loop && a.isPlaying).Select(a => a.clip.name)));
 		foreach (var body in Engine.Objects.Where(o => o.activeInHierarchy && o.GetComponent<Rigidbody2D>() != null))
 			s.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0}: position ({1:0.00}, {2:0.00}) velocity ({3:0.00}, {4:0.00}) rotation {5:0.0}",
 				body.name, body.transform.position.x, body.transform.position.y,
@@ -206,6 +215,10 @@ public class Program
 				parts.Add(text.gameObject.name + "=\"" + text.text + "\"");
 			else if (button != null)
 				parts.Add("[" + button.gameObject.name + (button.interactable ? "" : " disabled") + "]");
+			else if (component is ToggleControlBehaviour)
+				parts.Add(component.gameObject.name + "=" + (((ToggleControlBehaviour)component).onObject.activeSelf ? "on" : "off"));
+			else if (component is Image && (component.gameObject.name.StartsWith("newRecord") || component.gameObject.name.EndsWith("WinnerImage")))
+				parts.Add("<" + component.gameObject.name + ">");
 		}
 		return string.Join(" ", parts);
 	}

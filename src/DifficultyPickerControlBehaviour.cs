@@ -21,7 +21,9 @@ public class DifficultyPickerControlBehaviour : MonoBehaviour
     void Start()
     {
         difficulties = new List<string>() { "easy", "medium", "hard" };
-        difficulty = "easy";
+        // The options menu may already have set the stored value (its Initialize runs from Awake).
+        if (difficulty == null)
+            difficulty = "easy";
     }
 
     public void Down()
