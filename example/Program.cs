@@ -98,6 +98,8 @@ public class Program
 		{
 			Input.SetTouches(_fingers.Select(f => new Touch { fingerId = f.Key, phase = _phases[f.Key], position = f.Value,
 				deltaPosition = _lastPositions.ContainsKey(f.Key) ? f.Value - _lastPositions[f.Key] : Vector2.zero, deltaTime = Engine.FrameTime }).ToArray());
+			// The mouse is let go, so it can't come back as a stale finger when one finger is left.
+			Input.SetMouse(Input.mousePosition, false);
 		}
 		else
 		{

@@ -93,17 +93,20 @@ public class OfflineMatchTests
 		var program = Start("MultiPlayerClick");
 		program.Execute("touch 156 360");
 		program.Execute("touch 1124 360 2");
-		program.Execute("move 156 500");
+		program.Execute("move 156 400");
 		program.Execute("move 1124 200 2");
 		program.Execute("wait 0.1");
-		Assert.Equal(1.24f, PudY("Left"), 2);
+		Assert.Equal(0.36f, PudY("Left"), 2);
 		Assert.Equal(-1.42f, PudY("Right"), 2);
 
+		// Both fingers up, then one finger on the right paddle: the left one stays where it was.
 		program.Execute("release");
-		program.Execute("move 1124 450 2");
+		program.Execute("release 2");
+		program.Execute("touch 1124 200");
+		program.Execute("move 1124 500");
 		program.Execute("wait 0.1");
-		Assert.Equal(1.24f, PudY("Left"), 2);
-		Assert.Equal(0.8f, PudY("Right"), 2);
+		Assert.Equal(0.36f, PudY("Left"), 2);
+		Assert.Equal(1.24f, PudY("Right"), 2);
 		Assert.Empty(Engine.Exceptions);
 	}
 
