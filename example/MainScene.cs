@@ -33,7 +33,13 @@ public static class MainScene
 		input.touchableObjects = new GameObject[0];
 		input.touchableObjectsControllers = new int[0];
 
-		var game = Create("GameController").AddComponent<GameControllerBehaviour>();
+		var gameControllerObject = Create("GameController");
+		// The stadium sound the master controller mutes and unmutes around a match.
+		var stadium = gameControllerObject.AddComponent<AudioSource>();
+		stadium.clip = NewClip("stadium");
+		stadium.loop = true;
+		stadium.mute = true;
+		var game = gameControllerObject.AddComponent<GameControllerBehaviour>();
 		game.ballObjectPrefab = BallPrefab();
 		game.pudLeftObjectPrefab = PudPrefab("PudLeft", "left");
 		game.pudRightObjectPrefab = PudPrefab("PudRight", "right");
