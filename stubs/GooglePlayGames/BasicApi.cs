@@ -1,7 +1,6 @@
 // Stand-in for the Google Play games services plug-in's client configuration and multiplayer types
 // (GooglePlayGames.BasicApi, GooglePlayGames.BasicApi.Multiplayer), plain, not the real plug-in: the configuration
 // keeps the saved-games flag and the invitation delegate; Invitation, Participant and the room interfaces.
-using System;
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi.Multiplayer;
 
@@ -12,39 +11,23 @@ namespace GooglePlayGames.BasicApi
 
     public struct PlayGamesClientConfiguration
     {
-        private readonly bool _enableSavedGames;
-        private readonly InvitationReceivedDelegate _invitationDelegate;
-
-        private PlayGamesClientConfiguration(Builder builder)
+        private PlayGamesClientConfiguration(Builder builder) : this()
         {
-            _enableSavedGames = builder.SavedGames;
-            _invitationDelegate = builder.InvitationDelegate;
+            EnableSavedGames = builder.SavedGames;
+            InvitationDelegate = builder.InvitationDelegate;
         }
 
-        public bool EnableSavedGames { get { return _enableSavedGames; } }
-        public InvitationReceivedDelegate InvitationDelegate { get { return _invitationDelegate; } }
+        public bool EnableSavedGames { get; private set; }
+        public InvitationReceivedDelegate InvitationDelegate { get; private set; }
 
         public class Builder
         {
             internal bool SavedGames;
             internal InvitationReceivedDelegate InvitationDelegate;
 
-            public Builder EnableSavedGames()
-            {
-                SavedGames = true;
-                return this;
-            }
-
-            public Builder WithInvitationDelegate(InvitationReceivedDelegate invitationDelegate)
-            {
-                InvitationDelegate = invitationDelegate;
-                return this;
-            }
-
-            public PlayGamesClientConfiguration Build()
-            {
-                return new PlayGamesClientConfiguration(this);
-            }
+            public Builder EnableSavedGames() { SavedGames = true; return this; }
+            public Builder WithInvitationDelegate(InvitationReceivedDelegate invitationDelegate) { InvitationDelegate = invitationDelegate; return this; }
+            public PlayGamesClientConfiguration Build() { return new PlayGamesClientConfiguration(this); }
         }
     }
 }
@@ -53,35 +36,20 @@ namespace GooglePlayGames.BasicApi.Multiplayer
 {
     public class Participant
     {
-        private readonly string _participantId;
-        private readonly string _displayName;
+        public Participant(string participantId, string displayName) { ParticipantId = participantId; DisplayName = displayName; }
 
-        public Participant(string participantId, string displayName)
-        {
-            _participantId = participantId;
-            _displayName = displayName;
-        }
-
-        /// <summary>"p_1", "p_2", ... in the order the copies joined the room service.</summary>
-        public string ParticipantId { get { return _participantId; } }
-        public string DisplayName { get { return _displayName; } }
-
-        public override string ToString() { return _participantId + " " + _displayName; }
+        /// <summary>"p_1", "p_2", ... in the order the copies joined the room hub.</summary>
+        public string ParticipantId { get; private set; }
+        public string DisplayName { get; private set; }
+        public override string ToString() { return ParticipantId + " " + DisplayName; }
     }
 
     public class Invitation
     {
-        private readonly string _invitationId;
-        private readonly Participant _inviter;
+        public Invitation(string invitationId, Participant inviter) { InvitationId = invitationId; Inviter = inviter; }
 
-        public Invitation(string invitationId, Participant inviter)
-        {
-            _invitationId = invitationId;
-            _inviter = inviter;
-        }
-
-        public string InvitationId { get { return _invitationId; } }
-        public Participant Inviter { get { return _inviter; } }
+        public string InvitationId { get; private set; }
+        public Participant Inviter { get; private set; }
     }
 
     /// <summary>Room callbacks; all of them come on the main thread at the start of an engine frame.</summary>

@@ -34,15 +34,7 @@ namespace GooglePlayGames
 
         private PlayGamesPlatform() { }
 
-        public static PlayGamesPlatform Instance
-        {
-            get
-            {
-                if (_instance == null)
-                    _instance = new PlayGamesPlatform();
-                return _instance;
-            }
-        }
+        public static PlayGamesPlatform Instance { get { return _instance ?? (_instance = new PlayGamesPlatform()); } }
 
         public static bool DebugLogEnabled { get; set; }
 
@@ -52,10 +44,7 @@ namespace GooglePlayGames
         /// <summary>Host/test hook: false makes sign-in fail (callback(false)); default true.</summary>
         public static bool SignInAvailable = true;
 
-        public static void InitializeInstance(PlayGamesClientConfiguration configuration)
-        {
-            Instance._configuration = configuration;
-        }
+        public static void InitializeInstance(PlayGamesClientConfiguration configuration) { Instance._configuration = configuration; }
 
         /// <summary>Makes UnityEngine.Social route to this platform.</summary>
         public static PlayGamesPlatform Activate()
@@ -97,8 +86,7 @@ namespace GooglePlayGames
 
         public void SignOut()
         {
-            if (_localUser.authenticated)
-                Console.WriteLine("[play] signed out");
+            if (_localUser.authenticated) Console.WriteLine("[play] signed out");
             _localUser.SignOut();
         }
 
@@ -205,10 +193,7 @@ namespace GooglePlayGames
         }
 
         /// <summary>Queues an action for the next frame from any thread (the room connections' reader threads).</summary>
-        internal static void PostFromAnyThread(Action action)
-        {
-            _mainThreadQueue.Enqueue(action);
-        }
+        internal static void PostFromAnyThread(Action action) { _mainThreadQueue.Enqueue(action); }
 
         private static void Subscribe()
         {

@@ -63,21 +63,27 @@ namespace GooglePlayGames
         public static byte[] ReadFrame(Stream s)
         {
             byte[] head = ReadExactly(s, 4);
-            if (head == null) return null;
-            int n = BitConverter.ToInt32(head, 0);
+            int n = head == null ? -1 : BitConverter.ToInt32(head, 0);
             return n < 0 || n > (16 << 20) ? null : ReadExactly(s, n);
         }
 
         private static byte[] ReadExactly(Stream s, int n)
         {
             var b = new byte[n];
-            for (int o = 0; o < n; )
-            {
-                int k = s.Read(b, o, n - o);
-                if (k <= 0) return null;
-                o += k;
-            }
+            for (int o = 0, k; o < n; o += k)
+                if ((k = s.Read(b, o, n - o)) <= 0) return null;
             return b;
+        }
+
+        /// <summary>Reads frames on a background thread until the stream ends, then calls ended.</summary>
+        public static void ReadLoop(string name, Stream s, Action<byte[]> received, Action ended)
+        {
+            new Thread(() =>
+            {
+                try { for (byte[] p; (p = ReadFrame(s)) != null; ) received(p); }
+                catch (Exception) { }
+                ended();
+            }) { IsBackground = true, Name = name }.Start();
         }
     }
 
@@ -96,45 +102,30 @@ namespace GooglePlayGames
     {
         private readonly TcpClient _tcp;
         private readonly NetworkStream _stream;
-        private readonly object _writeLock = new object();
 
         public TcpRoomLink(TcpClient tcp, RoomClient client)
         {
             _tcp = tcp;
             _tcp.NoDelay = true;
             _stream = tcp.GetStream();
-            new Thread(() => Read(client)) { IsBackground = true, Name = "room link" }.Start();
+            RoomWire.ReadLoop("room link", _stream, p => PlayGamesPlatform.PostFromAnyThread(() => client.OnFrame(this, p)), () =>
+            {
+                _tcp.Close();
+                if (!Closed) PlayGamesPlatform.PostFromAnyThread(() => client.OnLinkLost(this));
+            });
         }
 
         public override bool IsHub { get { return false; } }
-
-        private void Read(RoomClient client)
-        {
-            try
-            {
-                byte[] payload;
-                while ((payload = RoomWire.ReadFrame(_stream)) != null)
-                {
-                    byte[] p = payload;
-                    PlayGamesPlatform.PostFromAnyThread(() => client.OnFrame(this, p));
-                }
-            }
-            catch (Exception) { }
-            _tcp.Close();
-            if (!Closed)
-                PlayGamesPlatform.PostFromAnyThread(() => client.OnLinkLost(this));
-        }
+        public override void Close() { Closed = true; _tcp.Close(); }
 
         public override void Send(byte[] payload)
         {
-            lock (_writeLock)
+            lock (_stream)
             {
                 try { if (!Closed) RoomWire.WriteFrame(_stream, payload); }
                 catch (Exception) { _tcp.Close(); }
             }
         }
-
-        public override void Close() { Closed = true; _tcp.Close(); }
     }
 
     /// <summary>The hub copy's own in-process member of its hub.</summary>
@@ -151,7 +142,6 @@ namespace GooglePlayGames
         }
 
         public string MemberId { get { return _member.Id; } }
-
         public override bool IsHub { get { return true; } }
         public override void Send(byte[] payload) { if (!Closed) _hub.Handle(_member, payload); }
         public override void Close() { Closed = true; _hub.Stop(); }
@@ -164,30 +154,21 @@ namespace GooglePlayGames
 
         internal readonly List<Invitation> PendingInvitations = new List<Invitation>();
         private RoomLink _link;
-        private int _port;
+        private int _port, _request;
         private string _selfId = "", _selfName = "";
         private RealTimeMultiplayerListener _listener;
         private State _state;
-        private int _request;
         private List<Participant> _participants = new List<Participant>();
 
         private bool Waiting { get { return _state == State.Quick || _state == State.Inviting || _state == State.Joining; } }
-
-        private static int Port
-        {
-            get
-            {
-                string s = Environment.GetEnvironmentVariable("GAME_ROOM_PORT");
-                int p;
-                return int.TryParse(s, out p) && p >= 0 && p < 65536 ? p : 47777;
-            }
-        }
+        private string[] PeerIds { get { return _participants.Where(p => p.ParticipantId != _selfId).Select(p => p.ParticipantId).ToArray(); } }
 
         /// <summary>Joins the hub on the port, or starts it when nothing listens there.</summary>
         internal bool EnsureLinked()
         {
             if (_link != null) return true;
-            _port = Port;
+            string setting = Environment.GetEnvironmentVariable("GAME_ROOM_PORT");
+            if (!int.TryParse(setting, out _port) || _port < 0 || _port > 65535) _port = 47777;
             if (_port == 0) return false;
             for (int attempt = 0; attempt < 20 && _link == null; attempt++)
             {
@@ -270,7 +251,7 @@ namespace GooglePlayGames
             PlayGamesPlatform.Post(() => { if (listener != null) listener.OnRoomConnected(false); });
         }
 
-        /// <summary>Ends the wait or the room: OnLeftRoom next frame (nothing when no room was open).</summary>
+        /// <summary>Ends the wait or the room: OnLeftRoom next frame (nothing when no room is open).</summary>
         public void LeaveRoom()
         {
             if (_state == State.Idle) return;
@@ -289,18 +270,13 @@ namespace GooglePlayGames
         }
 
         /// <summary>Both participants, self included (a copy of the list).</summary>
-        public List<Participant> GetConnectedParticipants()
-        {
-            return new List<Participant>(_participants);
-        }
+        public List<Participant> GetConnectedParticipants() { return new List<Participant>(_participants); }
 
         public void SendMessageToAll(bool reliable, byte[] data)
         {
             if (_state == State.InRoom && _link != null && data != null)
                 _link.Send(RoomWire.Make(RoomFrame.Data, reliable, data));
         }
-
-        private string[] PeerIds { get { return _participants.Where(p => p.ParticipantId != _selfId).Select(p => p.ParticipantId).ToArray(); } }
 
         /// <summary>A frame from the hub, on the main thread.</summary>
         internal void OnFrame(RoomLink link, byte[] payload)
@@ -333,11 +309,9 @@ namespace GooglePlayGames
                     _participants = new List<Participant>();
                     for (int i = 0; i + 1 < list.Length; i += 2) _participants.Add(new Participant(list[i], list[i + 1]));
                     Console.WriteLine("[room] connected: " + string.Join(", ", _participants));
-                    if (listener != null)
-                    {
-                        listener.OnPeersConnected(PeerIds);
-                        if (_state == State.InRoom) listener.OnRoomConnected(true);
-                    }
+                    if (listener == null) break;
+                    listener.OnPeersConnected(PeerIds);
+                    if (_state == State.InRoom) listener.OnRoomConnected(true);
                     break;
                 }
                 case RoomFrame.Invited:
@@ -379,25 +353,23 @@ namespace GooglePlayGames
             _link = null;
             PendingInvitations.Clear();
             Console.WriteLine("[room] lost the hub");
-            var listener = _listener;
-            State state = _state;
-            if (state == State.Quick && EnsureLinked())
+            if (_state == State.Quick && EnsureLinked())
             {
                 _request++;
                 _link.Send(RoomWire.Make(RoomFrame.Quick, _request));
                 return;
             }
-            if (state == State.InRoom)
+            if (_state == State.InRoom)
             {
                 // As for a peer that quit: the room stays open (self only) until the game's LeaveRoom gives
                 // OnLeftRoom; an OnLeftRoom now would reset the game's role while its match still runs.
                 string[] peers = PeerIds;
                 _participants.RemoveAll(p => p.ParticipantId != _selfId);
                 foreach (string id in peers) Console.WriteLine("[room] " + id + " left the room");
-                if (peers.Length > 0 && listener != null) listener.OnPeersDisconnected(peers);
+                if (peers.Length > 0 && _listener != null) _listener.OnPeersDisconnected(peers);
             }
             else if (Waiting)
-                Fail(listener, "lost the hub");
+                Fail(_listener, "lost the hub");
             if (PlayGamesPlatform.Instance.localUser.authenticated)
                 EnsureLinked();
         }
@@ -442,19 +414,21 @@ namespace GooglePlayGames
 
         private RoomHub(TcpListener listener) { _listener = listener; }
 
-        /// <summary>Binds 127.0.0.1:port (SocketException when it is taken); call BeginAccepting after adding the own member.</summary>
+        /// <summary>Binds 127.0.0.1:port (SocketException when taken); BeginAccepting follows once the own member is added.</summary>
         public static RoomHub Start(int port)
         {
             var listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            // Plain SO_REUSEADDR, so a copy can take the port over while the old hub's connections are in TIME_WAIT.
+            // (SocketOptionName.ReuseAddress also sets SO_REUSEPORT on Linux, which would let two hubs share the port.)
+            if (OperatingSystem.IsLinux())
+                listener.Server.SetRawSocketOption(1, 2, BitConverter.GetBytes(1));
+            else if (OperatingSystem.IsMacOS())
+                listener.Server.SetRawSocketOption(0xffff, 4, BitConverter.GetBytes(1));
             listener.Start();
             return new RoomHub(listener);
         }
 
-        public void BeginAccepting()
-        {
-            new Thread(AcceptLoop) { IsBackground = true, Name = "room hub" }.Start();
-        }
+        public void BeginAccepting() { new Thread(AcceptLoop) { IsBackground = true, Name = "room hub" }.Start(); }
 
         public HubMember AddMember(Action<byte[]> deliver)
         {
@@ -475,7 +449,6 @@ namespace GooglePlayGames
                 catch (Exception) { return; }
                 tcp.NoDelay = true;
                 NetworkStream stream = tcp.GetStream();
-                var writeLock = new object();
                 HubMember member;
                 lock (_lock)
                 {
@@ -483,32 +456,24 @@ namespace GooglePlayGames
                     _connections.Add(tcp);
                     member = AddMember(p =>
                     {
-                        lock (writeLock)
+                        lock (stream)
                         {
                             try { RoomWire.WriteFrame(stream, p); }
                             catch (Exception) { tcp.Close(); }
                         }
                     });
                 }
-                new Thread(() => Serve(member, tcp, stream)) { IsBackground = true, Name = "room hub " + member.Id }.Start();
-            }
-        }
-
-        private void Serve(HubMember member, TcpClient tcp, NetworkStream stream)
-        {
-            try
-            {
-                byte[] payload;
-                while ((payload = RoomWire.ReadFrame(stream)) != null) Handle(member, payload);
-            }
-            catch (Exception) { }
-            tcp.Close();
-            lock (_lock)
-            {
-                _connections.Remove(tcp);
-                if (_stopped) return;
-                Detach(member);
-                _members.Remove(member);
+                RoomWire.ReadLoop("room hub " + member.Id, stream, p => Handle(member, p), () =>
+                {
+                    tcp.Close();
+                    lock (_lock)
+                    {
+                        _connections.Remove(tcp);
+                        if (_stopped) return;
+                        Detach(member);
+                        _members.Remove(member);
+                    }
+                });
             }
         }
 
@@ -524,6 +489,11 @@ namespace GooglePlayGames
             lock (_lock)
             {
                 if (_stopped) return;
+                if (kind == RoomFrame.Quick || kind == RoomFrame.Invite || kind == RoomFrame.Accept || kind == RoomFrame.Leave)
+                {
+                    if (kind != RoomFrame.Leave) m.Request = r.ReadInt32();
+                    Detach(m);
+                }
                 switch (kind)
                 {
                     case RoomFrame.Hello:
@@ -531,58 +501,31 @@ namespace GooglePlayGames
                         m.Deliver(RoomWire.Make(RoomFrame.Welcome, m.Id));
                         break;
                     case RoomFrame.Quick:
-                        m.Request = r.ReadInt32();
-                        Detach(m);
                         m.Deliver(RoomWire.Make(RoomFrame.Progress, m.Request, 20f));
-                        if (_quick.Count > 0)
-                        {
-                            HubMember other = _quick[0];
-                            _quick.RemoveAt(0);
-                            Pair(other, m);
-                        }
-                        else
-                            _quick.Add(m);
+                        if (_quick.Count == 0) { _quick.Add(m); break; }
+                        HubMember waiting = _quick[0];
+                        _quick.RemoveAt(0);
+                        Pair(waiting, m);
                         break;
                     case RoomFrame.Invite:
-                    {
-                        m.Request = r.ReadInt32();
-                        Detach(m);
                         HubMember target = _members.FirstOrDefault(x => x != m);
-                        if (target == null)
-                        {
-                            m.Deliver(Failed(m.Request, "no other copy to invite"));
-                            break;
-                        }
+                        if (target == null) { m.Deliver(Failed(m.Request, "no other copy to invite")); break; }
                         m.Invitation = "inv_" + (++_invitationCount);
                         m.Deliver(RoomWire.Make(RoomFrame.Progress, m.Request, 20f));
                         target.Deliver(RoomWire.Make(RoomFrame.Invited, m.Invitation, m.Id, m.Name));
                         break;
-                    }
                     case RoomFrame.Accept:
-                    {
-                        m.Request = r.ReadInt32();
                         string id = r.ReadString();
-                        Detach(m);
                         HubMember inviter = _members.FirstOrDefault(x => x != m && x.Invitation == id);
-                        if (inviter == null)
-                            m.Deliver(Failed(m.Request, "invitation " + id + " is no longer open"));
-                        else
-                        {
-                            inviter.Invitation = null;
-                            Pair(inviter, m);
-                        }
-                        break;
-                    }
-                    case RoomFrame.Leave:
-                        Detach(m);
+                        if (inviter == null) { m.Deliver(Failed(m.Request, "invitation " + id + " is no longer open")); break; }
+                        inviter.Invitation = null;
+                        Pair(inviter, m);
                         break;
                     case RoomFrame.Data:
-                    {
                         bool reliable = r.ReadBoolean();
                         byte[] data = RoomWire.ReadBytes(r);
                         if (m.Peer != null) m.Peer.Deliver(RoomWire.Make(RoomFrame.Message, m.Id, reliable, data));
                         break;
-                    }
                 }
             }
         }
@@ -605,12 +548,10 @@ namespace GooglePlayGames
             _quick.Remove(m);
             m.Invitation = null;
             HubMember peer = m.Peer;
-            if (peer != null)
-            {
-                m.Peer = null;
-                peer.Peer = null;
-                peer.Deliver(RoomWire.Make(RoomFrame.PeerLeft, m.Id));
-            }
+            if (peer == null) return;
+            m.Peer = null;
+            peer.Peer = null;
+            peer.Deliver(RoomWire.Make(RoomFrame.PeerLeft, m.Id));
         }
 
         public void Stop()

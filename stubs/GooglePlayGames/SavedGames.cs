@@ -29,39 +29,23 @@ namespace GooglePlayGames.BasicApi.SavedGame
 
     public struct SavedGameMetadataUpdate
     {
-        private readonly string _description;
-        private readonly TimeSpan? _playedTime;
-
-        private SavedGameMetadataUpdate(Builder builder)
+        private SavedGameMetadataUpdate(Builder builder) : this()
         {
-            _description = builder.Description;
-            _playedTime = builder.PlayedTime;
+            UpdatedDescription = builder.Description;
+            UpdatedPlayedTime = builder.PlayedTime;
         }
 
-        public string UpdatedDescription { get { return _description; } }
-        public TimeSpan? UpdatedPlayedTime { get { return _playedTime; } }
+        public string UpdatedDescription { get; private set; }
+        public TimeSpan? UpdatedPlayedTime { get; private set; }
 
         public struct Builder
         {
             internal string Description;
             internal TimeSpan? PlayedTime;
 
-            public Builder WithUpdatedPlayedTime(TimeSpan newPlayedTime)
-            {
-                PlayedTime = newPlayedTime;
-                return this;
-            }
-
-            public Builder WithUpdatedDescription(string description)
-            {
-                Description = description;
-                return this;
-            }
-
-            public SavedGameMetadataUpdate Build()
-            {
-                return new SavedGameMetadataUpdate(this);
-            }
+            public Builder WithUpdatedPlayedTime(TimeSpan newPlayedTime) { PlayedTime = newPlayedTime; return this; }
+            public Builder WithUpdatedDescription(string description) { Description = description; return this; }
+            public SavedGameMetadataUpdate Build() { return new SavedGameMetadataUpdate(this); }
         }
     }
 
@@ -70,11 +54,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
     {
         internal FileSavedGameMetadata(string filename, string path, DateTime lastModified, string description, TimeSpan played)
         {
-            Filename = filename;
-            FilePath = path;
-            LastModifiedTimestamp = lastModified;
-            Description = description;
-            TotalTimePlayed = played;
+            Filename = filename; FilePath = path; LastModifiedTimestamp = lastModified; Description = description; TotalTimePlayed = played;
         }
 
         public string Filename { get; private set; }
