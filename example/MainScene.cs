@@ -33,7 +33,11 @@ public static class MainScene
 		input.touchableObjects = new GameObject[0];
 		input.touchableObjectsControllers = new int[0];
 
-		var game = Create("GameController").AddComponent<GameControllerBehaviour>();
+		var gameObject = Create("GameController");
+		var stadium = gameObject.AddComponent<AudioSource>();
+		stadium.clip = NewClip("stadium");
+		stadium.loop = true;
+		var game = gameObject.AddComponent<GameControllerBehaviour>();
 		game.ballObjectPrefab = BallPrefab();
 		game.pudLeftObjectPrefab = PudPrefab("PudLeft", "left");
 		game.pudRightObjectPrefab = PudPrefab("PudRight", "right");
@@ -78,6 +82,9 @@ public static class MainScene
 		master.cancelLoadingControllerBehaviour = Menu<CancelLoadingControllerBehaviour>("CancelLoading");
 		master.loadingControllerBehaviour = Menu<LoadingControllerBehaviour>("Loading");
 		master.shopControllerBehaviour = Menu<ShopControllerBehaviour>("Shop");
+		var shop = master.shopControllerBehaviour;
+		foreach (var item in new[] { shop.item1, shop.item2, shop.item3, shop.item4 })
+			item.notyficationText.transform.SetParent(item.notyficationImage.transform);
 		master.reviewControllerBehaviour = Menu<ReviewControllerBehaviour>("Review");
 
 		var wallet = Create("Wallet");

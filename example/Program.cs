@@ -180,6 +180,10 @@ public class Program
 			s.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0}: position ({1:0.00}, {2:0.00}) velocity ({3:0.00}, {4:0.00}) rotation {5:0.0}",
 				body.name, body.transform.position.x, body.transform.position.y,
 				body.rigidbody2D.velocity.x, body.rigidbody2D.velocity.y, body.rigidbody2D.rotation));
+		foreach (var pud in Engine.Objects.Select(o => o.GetComponent<PudBehaviour>()).Where(p => p != null && p.gameObject.activeInHierarchy && p.Powerup != null))
+			s.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0}: powerup {1} {2}, size {3:0.000} speed {4:0.00} spin {5:0.00}, sprite {6}",
+				pud.name, pud.Powerup.Type, pud.Powerup.Level, pud.FatAssRatio, pud.SpeedUpRatio, pud.CrazyBallRatio,
+				pud.GetComponentInChildren<SpriteRenderer>().sprite.name));
 		return s.ToString();
 	}
 
@@ -197,7 +201,13 @@ public class Program
 				continue;
 			var text = component as Text;
 			var button = component as Button;
-			if (text != null && !string.IsNullOrEmpty(text.text))
+			var image = component as Image;
+			var pointer = component as PointerValueBehaviour;
+			if (pointer != null)
+				parts.Add(pointer.gameObject.name + "=" + (new[] { pointer.on1, pointer.on2, pointer.on3 }.Count(i => i.gameObject.activeSelf)));
+			else if (image != null && (image.transform.parent == null || image.transform.parent.GetComponent<PointerValueBehaviour>() == null))
+				parts.Add("<" + image.gameObject.name + (image.sprite != null ? ":" + image.sprite.name : "") + ">");
+			else if (text != null && !string.IsNullOrEmpty(text.text))
 				parts.Add(text.gameObject.name + "=\"" + text.text + "\"");
 			else if (button != null)
 				parts.Add("[" + button.gameObject.name + (button.interactable ? "" : " disabled") + "]");

@@ -60,6 +60,7 @@ namespace Facebook
             string text = "{\"query\":\"" + Escape(query) + "\",\"id\":\"0\",\"name\":\"" + Escape(name) + "\"}";
             PluginCallbacks.NextFrame("facebook", () =>
             {
+                Console.WriteLine("[facebook] api answer " + text);
                 if (callback != null)
                     callback(new FBResult(text));
             });

@@ -1,5 +1,6 @@
 // Stand-in for the Unity Ads 1.x plug-in (UnityEngine.Advertisements), plain, not the real SDK: the video is ready
-// once initialised, and showing it "plays" it and reports Finished on the next engine frame.
+// 2 s of game time after Initialize (its download), and showing it "plays" it and reports Finished on the next engine
+// frame (Skipped when a test has called SkipNextVideoForTest).
 using System;
 
 namespace UnityEngine.Advertisements
@@ -14,7 +15,11 @@ namespace UnityEngine.Advertisements
 
     public static class Advertisement
     {
+        /// <summary>Game time the first video takes to download after Initialize.</summary>
+        public const float DownloadSeconds = 2f;
         private static bool _initialized;
+        private static float _readyAt;
+        private static bool _skipNext;
 
         public static bool isSupported { get { return true; } }
 
@@ -23,15 +28,18 @@ namespace UnityEngine.Advertisements
         public static void Initialize(string appId, bool testMode)
         {
             _initialized = true;
-            Console.WriteLine("[ads] video initialised (" + appId + (testMode ? ", test mode" : "") + "): ready");
+            _readyAt = Time.time + DownloadSeconds;
+            Console.WriteLine("[ads] video initialised (" + appId + (testMode ? ", test mode" : "") + "): ready in " + DownloadSeconds + " s");
         }
 
-        public static bool isReady(string zoneId = null) { return _initialized; }
+        public static bool isReady(string zoneId = null) { return _initialized && Time.time >= _readyAt; }
 
         public static void Show(string zoneId, ShowOptions options)
         {
-            ShowResult result = _initialized ? ShowResult.Finished : ShowResult.Failed;
-            Console.WriteLine(_initialized ? "[ads] video shown" : "[ads] video not ready");
+            bool ready = isReady(zoneId);
+            ShowResult result = !ready ? ShowResult.Failed : _skipNext ? ShowResult.Skipped : ShowResult.Finished;
+            _skipNext = false;
+            Console.WriteLine(ready ? "[ads] video shown" : "[ads] video not ready");
             Action<ShowResult> callback = options != null ? options.resultCallback : null;
             if (callback != null)
                 PluginCallbacks.NextFrame("unityads", () =>
@@ -41,10 +49,17 @@ namespace UnityEngine.Advertisements
                 });
         }
 
+        /// <summary>Test hook: the user closes the next video before its end (result Skipped).</summary>
+        public static void SkipNextVideoForTest()
+        {
+            _skipNext = true;
+        }
+
         /// <summary>Host/test hook: back to not initialised (no video ready), pending results dropped.</summary>
         public static void Reset()
         {
             _initialized = false;
+            _skipNext = false;
             PluginCallbacks.Clear("unityads");
         }
     }
