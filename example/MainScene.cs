@@ -84,6 +84,9 @@ public static class MainScene
 		master.cancelLoadingControllerBehaviour = Menu<CancelLoadingControllerBehaviour>("CancelLoading");
 		master.loadingControllerBehaviour = Menu<LoadingControllerBehaviour>("Loading");
 		master.shopControllerBehaviour = Menu<ShopControllerBehaviour>("Shop");
+		var shop = master.shopControllerBehaviour;
+		foreach (var item in new[] { shop.item1, shop.item2, shop.item3, shop.item4 })
+			item.notyficationText.transform.SetParent(item.notyficationImage.transform);
 		master.reviewControllerBehaviour = Menu<ReviewControllerBehaviour>("Review");
 
 		var wallet = Create("Wallet");
