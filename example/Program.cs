@@ -72,7 +72,7 @@ public class Program
 		{
 			if (e is TargetInvocationException && e.InnerException != null)
 				e = e.InnerException;
-			return "error: " + e.GetType().Name + ": " + e.Message + (Environment.GetEnvironmentVariable("GAME_TRACE") == "1" ? "\n" + e.StackTrace : "") + "\n";
+			return "error: " + e.GetType().Name + ": " + e.Message + "\n";
 		}
 	}
 
