@@ -159,7 +159,8 @@ public class Program
 	}
 
 	/// <summary>
-	/// What a player would see: the active menus with their texts, the goal posts, the wallet,
+	/// What a player would see: the active menus with their texts, the goal posts, the wallet (its
+	/// name part shows only while the panel's animator is in the signed-in state),
 	/// the versus screen, the debug console, and where the ball and paddles are.
 	/// </summary>
 	public static string Screen()
@@ -174,7 +175,8 @@ public class Program
 		}
 		var wallet = Engine.Objects.Select(o => o.GetComponent<WalletControllerBehaviour>()).FirstOrDefault(w => w != null);
 		if (wallet != null)
-			s.AppendLine("wallet: coins " + wallet.coinsValueText.text + ", diamonds " + GameManager.Instance.Wallet.Diamonds + ", player \"" + wallet.userNameText.text + "\"");
+			s.AppendLine("wallet: coins " + wallet.coinsValueText.text + ", diamonds " + GameManager.Instance.Wallet.Diamonds + ", player \""
+				+ (wallet.GetComponent<Animator>().GetBool("isAuthenticated") ? wallet.userNameText.text : "") + "\"");
 		var versus = Engine.Objects.Select(o => o.GetComponent<VersusControllerBehaviour>()).FirstOrDefault(v => v != null);
 		if (versus != null && versus.GetComponent<Animator>().GetBool("isActive"))
 			s.AppendLine("versus: " + SpriteName(versus.playerLeftFlag) + " vs " + SpriteName(versus.playerRightFlag));

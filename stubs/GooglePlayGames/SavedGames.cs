@@ -1,6 +1,7 @@
 // Stand-in for the Google Play games services plug-in's saved games (GooglePlayGames.BasicApi.SavedGame), plain, not
-// the real plug-in: each saved game is a file <GAME_PREFS_DIR>/savedgames/<filename>.sav (default folder ./prefs);
-// its timestamp is the file's last write time (DateTime.MinValue while the file does not exist).
+// the real plug-in: each saved game is a file <GAME_SAVES_DIR>/<filename>.sav (the player's cloud; default
+// <GAME_PREFS_DIR>/savedgames, and GAME_PREFS_DIR defaults to ./prefs, so copies with their own prefs folders can
+// share one cloud); its timestamp is the file's last write time (DateTime.MinValue while the file does not exist).
 using System;
 using System.Globalization;
 using System.IO;
@@ -71,6 +72,9 @@ namespace GooglePlayGames.BasicApi.SavedGame
         {
             get
             {
+                string saves = Environment.GetEnvironmentVariable("GAME_SAVES_DIR");
+                if (!string.IsNullOrEmpty(saves))
+                    return saves;
                 string dir = Environment.GetEnvironmentVariable("GAME_PREFS_DIR");
                 if (string.IsNullOrEmpty(dir))
                     dir = Path.Combine(Directory.GetCurrentDirectory(), "prefs");
