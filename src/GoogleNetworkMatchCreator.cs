@@ -87,9 +87,13 @@ public class GoogleNetworkMatchCreator : RealTimeMultiplayerListener {
     /// <param name="asInvitedPlayer">Whether the local player was invited.</param>
     public void PlayWithFriend(Action<Boolean> authenticationCallback, Boolean asInvitedPlayer) {
 
-        // An invited player joins through the invitation flow, so this method does nothing when
-        // asInvitedPlayer is true.
-        if (asInvitedPlayer == false) {
+        // An invited player joins through the invitation flow, so this method only signs in and
+        // hands on the callback when asInvitedPlayer is true.
+        if (asInvitedPlayer == true) {
+
+            _socialManager.Authenticate(authenticationCallback, null);
+
+        } else {
 
             _socialManager.Authenticate(authenticationCallback, () => {
 
