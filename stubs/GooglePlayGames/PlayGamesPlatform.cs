@@ -41,6 +41,10 @@ namespace GooglePlayGames
         /// <summary>Host/test hook: the next invitation that arrives is passed with shouldAutoAccept = true.</summary>
         public static bool AutoAcceptNextInvitation { get; set; }
 
+        /// <summary>Host hook: true while this copy waits for a room, plays in one, or shares the room hub with another
+        /// running copy (the host then paces frames to real time, since the other copy's messages come in real time).</summary>
+        public static bool RoomsInUse { get { return Instance._realTime.InUse; } }
+
         /// <summary>Host/test hook: false makes sign-in fail (callback(false)); default true.</summary>
         public static bool SignInAvailable = true;
 

@@ -93,6 +93,8 @@ namespace GooglePlayGames
     {
         public volatile bool Closed;
         public abstract bool IsHub { get; }
+        /// <summary>Another running copy is on the hub too.</summary>
+        public abstract bool HasCompany { get; }
         public abstract void Send(byte[] payload);
         public abstract void Close();
     }
@@ -116,6 +118,7 @@ namespace GooglePlayGames
         }
 
         public override bool IsHub { get { return false; } }
+        public override bool HasCompany { get { return !Closed; } }
         public override void Close() { Closed = true; _tcp.Close(); }
 
         public override void Send(byte[] payload)
@@ -143,6 +146,7 @@ namespace GooglePlayGames
 
         public string MemberId { get { return _member.Id; } }
         public override bool IsHub { get { return true; } }
+        public override bool HasCompany { get { return !Closed && _hub.MemberCount > 1; } }
         public override void Send(byte[] payload) { if (!Closed) _hub.Handle(_member, payload); }
         public override void Close() { Closed = true; _hub.Stop(); }
     }
@@ -161,6 +165,7 @@ namespace GooglePlayGames
         private List<Participant> _participants = new List<Participant>();
 
         private bool Waiting { get { return _state == State.Quick || _state == State.Inviting || _state == State.Joining; } }
+        internal bool InUse { get { return Waiting || _state == State.InRoom || (_link != null && _link.HasCompany); } }
         private string[] PeerIds { get { return _participants.Where(p => p.ParticipantId != _selfId).Select(p => p.ParticipantId).ToArray(); } }
 
         /// <summary>Joins the hub on the port, or starts it when nothing listens there.</summary>
@@ -251,7 +256,7 @@ namespace GooglePlayGames
             PlayGamesPlatform.Post(() => { if (listener != null) listener.OnRoomConnected(false); });
         }
 
-        /// <summary>Ends the wait or the room: OnLeftRoom next frame (nothing when no room is open).</summary>
+        /// <summary>Ends the wait or the room: OnLeftRoom 15 frames later (nothing when no room is open).</summary>
         public void LeaveRoom()
         {
             if (_state == State.Idle) return;
@@ -261,7 +266,13 @@ namespace GooglePlayGames
             if (_link != null) _link.Send(RoomWire.Make(RoomFrame.Leave));
             Console.WriteLine("[room] left the room");
             var listener = _listener;
-            PlayGamesPlatform.Post(() => { if (listener != null) listener.OnLeftRoom(); });
+            PostLater(15, () => { if (listener != null) listener.OnLeftRoom(); });
+        }
+
+        /// <summary>Queues the action that many frames ahead (a service's answer takes a moment).</summary>
+        private static void PostLater(int frames, Action action)
+        {
+            PlayGamesPlatform.Post(frames <= 1 ? action : () => PostLater(frames - 1, action));
         }
 
         public Participant GetSelf()
@@ -427,6 +438,8 @@ namespace GooglePlayGames
             listener.Start();
             return new RoomHub(listener);
         }
+
+        public int MemberCount { get { lock (_lock) return _members.Count; } }
 
         public void BeginAccepting() { new Thread(AcceptLoop) { IsBackground = true, Name = "room hub" }.Start(); }
 

@@ -99,6 +99,9 @@ namespace UnityEngine
             var started = FrameStarted;
             if (started != null)
                 try { started(); } catch (Exception e) { Report(e, "Engine.FrameStarted"); }
+            // What the host or a plug-in callback destroyed since the last frame goes now, before physics, as it would
+            // have gone at the end of the frame whose Update ran it in the engine.
+            ProcessDestroys();
             Input.location.Tick();
             RunStarts();
             double next = Time.now + FrameTime * Time.timeScale;
