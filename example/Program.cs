@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -62,6 +64,10 @@ public class Program
 					Frame();
 					return "";
 				case "screen": return Screen();
+				case "autoaccept":
+					// The next invitation arrives as if the player tapped its notification.
+					GooglePlayGames.PlayGamesPlatform.AutoAcceptNextInvitation = true;
+					return "";
 				default: return "unknown command: " + words[0] + "\n";
 			}
 		}
@@ -76,11 +82,23 @@ public class Program
 		return float.Parse(text, CultureInfo.InvariantCulture);
 	}
 
+	/// <summary>
+	/// Frames as fast as they run, but about 60 a second of real time while rooms are in use (a room
+	/// is open or another copy shares the room hub), since the other copy's messages come in real time.
+	/// </summary>
 	void Wait(float seconds)
 	{
 		int frames = Math.Max(1, (int)Math.Round(seconds / Engine.FrameTime));
+		var clock = Stopwatch.StartNew();
+		double due = 0;
 		for (int i = 0; i < frames && !Application.QuitRequested; i++)
+		{
 			Frame();
+			double now = clock.Elapsed.TotalSeconds;
+			due = GooglePlayGames.PlayGamesPlatform.RoomsInUse ? Math.Max(due + Engine.FrameTime, now - 0.1) : now;
+			if (due > now)
+				Thread.Sleep(TimeSpan.FromSeconds(due - now));
+		}
 	}
 
 	/// <summary>
@@ -160,7 +178,7 @@ public class Program
 
 	/// <summary>
 	/// What a player would see: the active menus with their texts, the goal posts, the wallet,
-	/// the versus screen, the debug console, and where the ball and paddles are.
+	/// the versus screen, the debug console, the camera when turned, and where the ball and paddles are.
 	/// </summary>
 	public static string Screen()
 	{
@@ -181,6 +199,9 @@ public class Program
 		var console = Engine.Objects.Select(o => o.GetComponent<DebugConsoleBehaviour>()).FirstOrDefault(c => c != null);
 		if (console != null && !string.IsNullOrEmpty(console.text.text))
 			s.AppendLine("console: " + console.text.text.Replace(Environment.NewLine, " | "));
+		float turned = Camera.main != null ? (float)Math.Round(Camera.main.transform.rotation.eulerAngles.z) % 360f : 0f;
+		if (turned != 0f)
+			s.AppendLine("camera: turned " + turned + " degrees");
 		foreach (var body in Engine.Objects.Where(o => o.activeInHierarchy && o.GetComponent<Rigidbody2D>() != null))
 			s.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0}: position ({1:0.00}, {2:0.00}) velocity ({3:0.00}, {4:0.00}) rotation {5:0.0}",
 				body.name, body.transform.position.x, body.transform.position.y,
