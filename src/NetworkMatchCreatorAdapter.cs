@@ -150,13 +150,13 @@ public class NetworkMatchCreatorAdapter
     }
 
     /// <summary>
-    /// The role is reset before raising, so leaving the room always reports DisconnectedDuringSetup
-    /// as true.
+    /// The role is reset after raising, so leaving the room reports DisconnectedDuringSetup only
+    /// when no role was assigned.
     /// </summary>
     private void _googleNetworkMatchCreator_OnLeftRoomCalled(object sender, EventArgs e)
     {
-        _networkPlayerType = global::NetworkPlayerType.Undefined;
         RaiseDisconnected();
+        _networkPlayerType = global::NetworkPlayerType.Undefined;
     }
 
     private void _googleNetworkMatchCreator_OnPeersDisconnectedCalled(object sender, EventArgs e)

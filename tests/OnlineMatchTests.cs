@@ -352,7 +352,8 @@ public class OnlineMatchTests : IDisposable
 			"setup True, requested False, peers False",
 			"setup True, requested True, peers False",
 			"setup False, requested False, peers True",
-			"setup True, requested False, peers False",
+			"setup False, requested False, peers False",
 		}, events);
+		Assert.Equal(NetworkPlayerType.Undefined, playing.NetworkPlayerType);
 	}
 }
