@@ -135,8 +135,6 @@ public class Program
 			else
 				_phases[id] = TouchPhase.Stationary;
 		}
-		if (_fingers.Count == 0 && !_paddleTest)
-			Input.SetMouse(Input.mousePosition, false);
 	}
 
 	string Finger(string[] words, TouchPhase phase)

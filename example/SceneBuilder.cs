@@ -19,21 +19,21 @@ public static class SceneBuilder
 		return gameObject;
 	}
 
-	public static GameObject Create(string name, float x, float y, GameObject parent = null)
+	public static GameObject Create(string name, float x, float y)
 	{
-		var gameObject = Create(name, parent);
+		var gameObject = Create(name);
 		gameObject.transform.position = new Vector3(x, y, 0f);
 		return gameObject;
 	}
 
 	/// <summary>
-	/// Adds the script to an inactive object (so Awake waits for the first activation, as for the
-	/// menus of the scene) and gives each unset Inspector field of a UI type a child of the same name.
+	/// Adds the script and gives each unset Inspector field of a UI type a child of the same name.
+	/// On an inactive object (the menus of the scene) Awake waits for the first activation.
 	/// </summary>
 	public static T AddScript<T>(GameObject gameObject) where T : MonoBehaviour
 	{
 		var script = gameObject.AddComponent<T>();
-		FillFields((MonoBehaviour)(object)script);
+		FillFields(script);
 		return script;
 	}
 
@@ -48,13 +48,13 @@ public static class SceneBuilder
 				field.SetValue(script, NewSprite(field.Name));
 			else if (type == typeof(GameObject))
 				field.SetValue(script, Create(field.Name, script.gameObject));
-			else if (typeof(Component).IsAssignableFrom(type) && IsSceneUiType(type))
+			else if (IsSceneUiType(type))
 			{
 				var child = Create(field.Name, script.gameObject);
 				var component = child.AddComponent(type);
 				field.SetValue(script, component);
 				if (component is MonoBehaviour && !(component is Graphic) && !(component is Selectable))
-					FillFields((MonoBehaviour)(object)component);
+					FillFields((MonoBehaviour)component);
 			}
 		}
 	}
