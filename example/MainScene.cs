@@ -4,9 +4,9 @@ using static SceneBuilder;
 
 /// <summary>
 /// The main scene, built in code as the scene file would hold it. Court in world units: camera
-/// size 3.2 over a 1280x720 screen, walls at y = +-3.1, paddles at x = +-4.3, goals at x = +-5.3.
-/// Objects are created in the order their Update must run: the game controller before the master
-/// controller.
+/// size 3.2 over a 1280x720 screen, walls 2 thick with their inner faces at y = +-2.85, paddles
+/// at x = +-4.3, goals at x = +-5.3. Objects are created in the order their Update must run: the
+/// game controller before the master controller.
 /// </summary>
 public static class MainScene
 {
@@ -14,14 +14,15 @@ public static class MainScene
 
 	public static MasterControllerBehaviour Build()
 	{
+		Buttons.Clear();
 		var camera = Create("MainCamera");
 		camera.transform.position = new Vector3(0f, 0f, -10f);
 		camera.AddComponent<Camera>().orthographicSize = 3.2f;
 
 		Create("GoogleAnalytics").AddComponent<GoogleAnalyticsV3>();
 
-		var wallTop = Wall("WallTop", 3.1f);
-		var wallBottom = Wall("WallBottom", -3.1f);
+		var wallTop = Wall("WallTop", 3.85f);
+		var wallBottom = Wall("WallBottom", -3.85f);
 		var goalLeft = Goal("GoalLeft", -5.3f);
 		var goalRight = Goal("GoalRight", 5.3f);
 		var centerCircle = Create("CenterCircle", 0f, 0f);
@@ -92,6 +93,7 @@ public static class MainScene
 		foreach (var item in new[] { shop.item1, shop.item2, shop.item3, shop.item4 })
 			item.notyficationText.transform.SetParent(item.notyficationImage.transform);
 		master.reviewControllerBehaviour = Menu<ReviewControllerBehaviour>("Review");
+		WireButtons(master);
 
 		var wallet = Create("Wallet");
 		wallet.AddComponent<Animator>();
@@ -104,6 +106,67 @@ public static class MainScene
 		return master;
 	}
 
+	/// <summary>
+	/// Each menu's Buttons wired to the calls they stand for, and the profile's price texts in
+	/// their box, as the scene file lays them out.
+	/// </summary>
+	static void WireButtons(MasterControllerBehaviour master)
+	{
+		var main = master.mainMenuControllerBehaviour;
+		var items = new[] { NewButton("playButton", main), NewButton("optionsButton", main), main.leaderboardButton, main.achievementsButton,
+			NewButton("profileButton", main), main.invitationButton, main.connectWithFacebookButton, main.removeAdsButton };
+		for (int i = 0; i < items.Length; i++)
+			OnClick(items[i], main, "ButtonClick", i);
+
+		var options = master.optionsControllerBehaviour;
+		foreach (var toggle in new[] { options.soundToggleControl, options.vibrationToggleControl })
+			OnClick(toggle.gameObject.AddComponent<Button>(), toggle, "Switch");
+		OnClick(options.difficultyPickerControl.up, options.difficultyPickerControl, "Up");
+		OnClick(options.difficultyPickerControl.down, options.difficultyPickerControl, "Down");
+
+		var choose = master.chooseGameControllerBehaviour;
+		OnClick(choose.singlePlayerButton, choose, "SinglePlayerClick");
+		OnClick(choose.multiplayerButton, choose, "MultiPlayerClick");
+		OnClick(choose.friendButton, choose, "FriendClick");
+		OnClick(choose.anyoneButton, choose, "AnyoneClick");
+
+		var profile = master.profileControllerBehaviour;
+		profile.priceCoins.transform.SetParent(profile.priceBox.transform);
+		profile.priceDiamonds.transform.SetParent(profile.priceBox.transform);
+		profile.itsYoursBox.AddComponent<Image>();
+		OnClick(profile.okButton, profile, "OkClick");
+		OnClick("previousButton", profile, "PreviousPowerup");
+		OnClick("nextButton", profile, "NextPowerup");
+		OnClick("buyButton", profile, "Buy");
+		OnClick("buyMoreCoinsButton", profile, "BuyMoreCoinsClick");
+
+		var shop = master.shopControllerBehaviour;
+		OnClick(shop.upButton, shop, "UpClick");
+		OnClick(shop.downButton, shop, "DownClick");
+		foreach (var item in new[] { shop.item1, shop.item2, shop.item3, shop.item4 })
+			OnClick(item.gameObject.AddComponent<Button>(), item, "Buy");
+
+		var pause = master.pauseControllerBehaviour;
+		OnClick("backButton", pause, "Hide");
+		OnClick("restartButton", pause, "RestartClick");
+		OnClick("homeButton", pause, "HomeClick");
+		OnClick("optionsButton", pause, "OptionsClick");
+		var result = master.resultControllerBehaviour;
+		OnClick(result.restartButton, result, "RestartClick");
+		OnClick("homeButton", result, "HomeClick");
+		OnClick("optionsButton", result, "OptionsClick");
+		OnClick("okButton", master.restartGameControllerBehaviour, "OkClick");
+		OnClick("cancelButton", master.cancelLoadingControllerBehaviour, "Hide");
+		OnClick("rateButton", master.reviewControllerBehaviour, "RateAppClick");
+		OnClick("neverButton", master.reviewControllerBehaviour, "NeverClick");
+		OnClick("laterButton", master.reviewControllerBehaviour, "LaterClick");
+	}
+
+	static Button NewButton(string name, MonoBehaviour menu)
+	{
+		return Create(name, menu.gameObject).AddComponent<Button>();
+	}
+
 	static T Menu<T>(string name) where T : MenuControllerBehaviour
 	{
 		return AddScript<T>(Create(name, null, false));
@@ -112,7 +175,7 @@ public static class MainScene
 	static GameObject Wall(string name, float y)
 	{
 		var wall = Create(name, 0f, y);
-		wall.AddComponent<BoxCollider2D>().size = new Vector2(12f, 0.5f);
+		wall.AddComponent<BoxCollider2D>().size = new Vector2(12f, 2f);
 		return wall;
 	}
 

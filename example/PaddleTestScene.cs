@@ -35,9 +35,6 @@ public static class PaddleTestScene
 		var input = inputObject.AddComponent<InputControllerBehaviour>();
 		input.touchableObjects = new[] { pud };
 		input.touchableObjectsControllers = new[] { 0 };
-		// What the scene's input setup does: screen touches in world coordinates, analysed each frame.
-		input.RegisterTouchSources(new ITouchSource[] { new ScreenTouchSource(0, TouchInfoCoordinateType.World) });
-		input.EnableInputAnalysis();
 
 		Create("TestScene").AddComponent<TestScenePBBehaviour>().inputController = inputObject;
 		return pudx;

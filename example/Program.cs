@@ -27,6 +27,8 @@ public class Program
 			PaddleTestScene.Build();
 		else
 			MainScene.Build();
+		// The first frame: the scripts start and the menus register before the first command.
+		Frame();
 	}
 
 	public static void Main(string[] args)
@@ -159,13 +161,28 @@ public class Program
 	}
 
 	/// <summary>
-	/// A UI button press: calls that public method of the behaviour on that object.
+	/// A UI button press: clicks the scene's Button wired to that call, if it is shown and
+	/// interactable. A call no Button is wired to is made directly, outside the menus only.
 	/// </summary>
 	static string Press(string objectName, string methodName, string argument)
 	{
 		var target = Engine.Find(objectName);
 		if (target == null)
 			return "no object " + objectName + "\n";
+		Button button;
+		if (SceneBuilder.Buttons.TryGetValue(objectName + " " + methodName + (argument == null ? "" : " " + argument), out button))
+		{
+			if (!button.gameObject.activeInHierarchy)
+				return button.name + " is hidden\n";
+			if (!button.interactable)
+				return button.name + " is disabled\n";
+			button.Click();
+			Engine.Frame();
+			return "";
+		}
+		for (var parent = target.transform; parent != null; parent = parent.parent)
+			if (parent.GetComponent<MenuControllerBehaviour>() != null)
+				return "no button for " + methodName + " on " + objectName + "\n";
 		foreach (var behaviour in target.GetComponents<MonoBehaviour>())
 		{
 			var method = behaviour.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
@@ -182,8 +199,8 @@ public class Program
 	}
 
 	/// <summary>
-	/// What a player would see: the active menus with their texts, the goal posts, the wallet (its
-	/// name part shows only while the panel's animator is in the signed-in state), the sounds,
+	/// What a player would see: the active menus with their texts, the goal posts, the wallet while
+	/// shown (its name part only in the signed-in state), the sounds,
 	/// the versus screen, the debug console, the camera when turned, and where the ball and paddles are.
 	/// </summary>
 	public static string Screen()
@@ -197,7 +214,7 @@ public class Program
 			s.AppendLine(post.gameObject.name + ": " + (sprite != null ? sprite.name : "-") + (post.winnerIcon.activeSelf ? " WINNER" : ""));
 		}
 		var wallet = Engine.Objects.Select(o => o.GetComponent<WalletControllerBehaviour>()).FirstOrDefault(w => w != null);
-		if (wallet != null)
+		if (wallet != null && wallet.GetComponent<Animator>().GetBool("isActive"))
 			s.AppendLine("wallet: coins " + wallet.coinsValueText.text + ", diamonds " + GameManager.Instance.Wallet.Diamonds + ", player \""
 				+ (wallet.GetComponent<Animator>().GetBool("isAuthenticated") ? wallet.userNameText.text : "") + "\"");
 		var versus = Engine.Objects.Select(o => o.GetComponent<VersusControllerBehaviour>()).FirstOrDefault(v => v != null);
@@ -246,7 +263,8 @@ public class Program
 				parts.Add("<" + image.gameObject.name + (image.sprite != null ? ":" + image.sprite.name : "") + ">");
 			else if (text != null && !string.IsNullOrEmpty(text.text))
 				parts.Add(text.gameObject.name + "=\"" + text.text + "\"");
-			else if (button != null)
+			// A Button that makes another control pressable (a toggle, a shop item) shows as that control.
+			else if (button != null && button.gameObject.GetComponents<MonoBehaviour>().Length == 1)
 				parts.Add("[" + button.gameObject.name + (button.interactable ? "" : " disabled") + "]");
 			else if (component is ToggleControlBehaviour)
 				parts.Add(component.gameObject.name + "=" + (((ToggleControlBehaviour)component).onObject.activeSelf ? "on" : "off"));

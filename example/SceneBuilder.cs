@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,6 +10,11 @@ using UnityEngine.UI;
 /// </summary>
 public static class SceneBuilder
 {
+	/// <summary>
+	/// The scene's Buttons by the call their onClick is wired to, e.g. "MainMenu ButtonClick 0".
+	/// </summary>
+	public static readonly Dictionary<string, Button> Buttons = new Dictionary<string, Button>();
+
 	public static GameObject Create(string name, GameObject parent = null, bool active = true)
 	{
 		var gameObject = new GameObject(name);
@@ -64,6 +70,25 @@ public static class SceneBuilder
 		return type == typeof(Text) || type == typeof(Image) || type == typeof(Button)
 			|| type == typeof(ToggleControlBehaviour) || type == typeof(DifficultyPickerControlBehaviour)
 			|| type == typeof(PointerValueBehaviour) || type == typeof(ShopItemBehaviour);
+	}
+
+	/// <summary>
+	/// Wires the button's onClick to a public method of the script, with its argument, as the scene
+	/// file's listener names them; the start's press finds the button by that call.
+	/// </summary>
+	public static void OnClick(Button button, MonoBehaviour target, string method, object argument = null)
+	{
+		var call = target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.Instance);
+		button.onClick.AddListener(() => call.Invoke(target, argument == null ? new object[0] : new[] { argument }));
+		Buttons[target.gameObject.name + " " + method + (argument == null ? "" : " " + argument)] = button;
+	}
+
+	/// <summary>
+	/// A new Button under the script's object, wired to that method.
+	/// </summary>
+	public static void OnClick(string name, MonoBehaviour target, string method)
+	{
+		OnClick(Create(name, target.gameObject).AddComponent<Button>(), target, method);
 	}
 
 	public static Sprite NewSprite(string name)

@@ -12,6 +12,8 @@ public class TestScenePBBehaviour : MonoBehaviour
 private void Start()
 	{
 		_inputControllerBehaviour = inputController.GetComponent<InputControllerBehaviour>();
+		_inputControllerBehaviour.RegisterTouchSources(new ITouchSource[] { new ScreenTouchSource(0, TouchInfoCoordinateType.World) });
+		_inputControllerBehaviour.EnableInputAnalysis();
 	}
  
 	private void Update()

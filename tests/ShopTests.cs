@@ -54,7 +54,7 @@ public class ShopTests : IDisposable
 		Assert.DoesNotContain("menu Profile:", screen);
 
 		screen = Run(program, "key escape", "wait 0.6", "press Profile PreviousPowerup", "press Profile NextPowerup", "press Profile NextPowerup", "screen");
-		Assert.Contains("priceCoins=\"200\" priceDiamonds=\"0\" walletCoins=\"250\" walletDiamonds=\"0\" <avivableImage> [okButton] speedPointerValueBehaviour=1 spinPointerValueBehaviour=0 sizePointerValueBehaviour=0 <selectedPud:pud_right_speed1>", screen);
+		Assert.Contains("walletCoins=\"250\" walletDiamonds=\"0\" priceCoins=\"200\" priceDiamonds=\"0\" <avivableImage> [okButton] speedPointerValueBehaviour=1 spinPointerValueBehaviour=0 sizePointerValueBehaviour=0 <selectedPud:pud_right_speed1>", screen);
 
 		screen = Run(program, "press Profile OkClick", "screen");
 		Assert.Contains("menu ChooseGame:", screen);
@@ -104,7 +104,9 @@ public class ShopTests : IDisposable
 		InternalDebug.Tags.Add(DebugLogTag.Social);
 		try
 		{
-			var screen = Run(program, "press MainMenu ButtonClick 6", "wait 0.1", "screen");
+			// SetActiveButton hides the connect button (left as it is), so only this call reaches it.
+			TestGame.Find<MainMenuControllerBehaviour>("MainMenu").ButtonClick(6);
+			var screen = Run(program, "wait 0.1", "screen");
 			Assert.True(Game.Options.IsConnectedWithFacebook);
 			Assert.Equal(1, PlayerPrefs.GetInt("IsConnectedWithFacebook", 0));
 			Assert.Contains("\"query\":\"/me/picture\"", screen);
@@ -135,7 +137,7 @@ public class ShopTests : IDisposable
 
 		Game.Wallet.AddCoins(5000 - 199);
 		screen = Run(program, "press Profile NextPowerup", "press Profile NextPowerup", "screen");
-		Assert.Contains("priceCoins=\"5000\" priceDiamonds=\"1\" walletCoins=\"5000\" walletDiamonds=\"0\" [okButton disabled]", screen);
+		Assert.Contains("walletCoins=\"5000\" walletDiamonds=\"0\" priceCoins=\"5000\" priceDiamonds=\"1\" [okButton disabled]", screen);
 		Run(program, "press Profile Buy");
 		Assert.False(new Powerup(PowerupType.Speed, 3).IsBought);
 
@@ -160,6 +162,25 @@ public class ShopTests : IDisposable
 		Assert.Contains("value=\"10\" description=\"0.99\"", screen);
 		screen = Run(program, "press Shop UpClick", "press Shop UpClick", "press Shop UpClick", "screen");
 		Assert.Contains("menu Shop: [downButton] <icon:coins1Sprite>", screen);
+	}
+
+	[Fact]
+	public void APressOnTheDisabledOkStoresNothing()
+	{
+		var program = TestGame.StartMain();
+		var refused = Run(program, "press MainMenu ButtonClick 0", "press Profile NextPowerup", "press Profile NextPowerup", "press Profile OkClick");
+		Assert.Equal("okButton is disabled\n", refused);
+		Assert.Equal(PowerupType.None, Game.Options.PowerupType);
+		Assert.Contains("menu Profile:", Program.Screen());
+	}
+
+	[Fact]
+	public void APressOnAHiddenControlChangesNothing()
+	{
+		var program = StartInShop();
+		var last = Run(program, "press Shop DownClick", "press Shop DownClick", "press Shop DownClick", "screen");
+		Assert.Equal("downButton is hidden\n", Run(program, "press Shop DownClick"));
+		Assert.Equal(last, Program.Screen());
 	}
 
 	[Fact]

@@ -26,7 +26,8 @@ public class StartTests
 	[Fact]
 	public void MenusWalkForwardAndBackAndEscapeOnTheMainMenuQuits()
 	{
-		var program = TestGame.StartMain();
+		TestGame.Reset();
+		var program = new Program(false);
 		program.Execute("press MainMenu ButtonClick 0");
 		Assert.StartsWith("menu Profile:", Program.Screen());
 		program.Execute("press Profile OkClick");

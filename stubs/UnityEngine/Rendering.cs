@@ -62,9 +62,13 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public float volume { get { return _volume; } set { _volume = value; } }
         public bool loop { get; set; }
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; PlayCount++; }
-        public void Stop() { isPlaying = false; }
+        bool _playing;
+        float _startTime;
+        /// <summary>A clip that does not loop stops when it ends.</summary>
+        public bool isPlaying { get { return _playing && (loop || clip == null || Time.realtimeSinceStartup < _startTime + clip.length); } }
+        /// <summary>A source on an inactive object does not play, as in Unity.</summary>
+        public void Play() { if (gameObject.activeInHierarchy) { _playing = true; _startTime = Time.realtimeSinceStartup; } PlayCount++; }
+        public void Stop() { _playing = false; }
     }
 
     public class Renderer : Component
