@@ -1,13 +1,9 @@
 // Stand-in for the Google Analytics v3 plug-in for Unity (GoogleAnalyticsV3 and the hit builders), plain, not the
-// real plug-in: every hit is recorded in Hits and printed as one "[analytics] ..." line.
+// real plug-in: every hit is printed as one "[analytics] ..." line.
 using System;
-using System.Collections.Generic;
 
 public class GoogleAnalyticsV3 : UnityEngine.MonoBehaviour
 {
-    /// <summary>Host/test view: the hits sent so far, oldest first.</summary>
-    public List<string> Hits = new List<string>();
-
     public void StartSession() { Record("session start"); }
 
     public void LogScreen(string title) { Record("screen " + title); }
@@ -25,7 +21,6 @@ public class GoogleAnalyticsV3 : UnityEngine.MonoBehaviour
 
     private void Record(string hit)
     {
-        Hits.Add(hit);
         // One line per hit: a stack trace in an exception is folded onto the line.
         Console.WriteLine("[analytics] " + hit.Replace("\r", "").TrimEnd('\n').Replace("\n", " | "));
     }

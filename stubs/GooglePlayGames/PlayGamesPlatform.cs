@@ -63,9 +63,6 @@ namespace GooglePlayGames
         public ISavedGameClient SavedGame { get { return _savedGame; } }
         public ILocalUser localUser { get { return _localUser; } }
 
-        /// <summary>Pending invitations received by this copy, oldest first (AcceptFromInbox takes the first).</summary>
-        public IList<Invitation> PendingInvitations { get { return _realTime.PendingInvitations.AsReadOnly(); } }
-
         /// <summary>The callback comes at the start of the next engine frame, never synchronously.</summary>
         public void Authenticate(Action<bool> callback, bool silent)
         {

@@ -8,11 +8,11 @@ using System.IO;
 
 namespace GooglePlayGames.BasicApi.SavedGame
 {
-    public enum SavedGameRequestStatus { Success = 1, TimeoutError = -1, InternalError = -2, AuthenticationError = -3, BadInputError = -4 }
+    public enum SavedGameRequestStatus { Success, InternalError, AuthenticationError, BadInputError }
 
-    public enum DataSource { ReadCacheOrNetwork = 1, ReadNetworkOnly = 2 }
+    public enum DataSource { ReadCacheOrNetwork = 1 }
 
-    public enum ConflictResolutionStrategy { UseLongestPlaytime = 1, UseOriginal = 2, UseUnmerged = 3 }
+    public enum ConflictResolutionStrategy { UseLongestPlaytime = 1 }
 
     public interface ISavedGameMetadata
     {

@@ -24,7 +24,7 @@ namespace OnePF
 
     public class OpenIAB_Android
     {
-        public const string STORE_GOOGLE = "com.google.play";
+        public const string STORE_GOOGLE = "google";
     }
 
     public class Purchase
@@ -153,7 +153,7 @@ namespace OnePF
             if (!_payNext)
             {
                 Console.WriteLine("[billing] purchase " + sku + " failed: not paid");
-                OpenIABEventManager.RaisePurchaseFailed(-1005, "Purchase not paid (billing stand-in)");
+                OpenIABEventManager.RaisePurchaseFailed(1, "Purchase not paid (billing stand-in)");
                 return;
             }
             _payNext = false;

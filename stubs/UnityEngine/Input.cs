@@ -7,7 +7,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum KeyCode { None = 0, Escape = 27 }
+    public enum KeyCode { None = 0, Escape }
 
     public struct Touch
     {
@@ -98,8 +98,7 @@ namespace UnityEngine
 
     public sealed class SleepTimeout
     {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
+        public const int NeverSleep = 1;
     }
 
     public static class Screen
@@ -108,15 +107,12 @@ namespace UnityEngine
         public static int width { get { return _w; } }
         public static int height { get { return _h; } }
         public static int sleepTimeout { get; set; }
-        public static void SetResolution(int width, int height, bool fullscreen) { _w = width; _h = height; }
     }
 
     /// <summary>Orthographic camera; ScreenToWorldPoint honours position, rotation, size and Screen size.</summary>
     public sealed class Camera : Behaviour
     {
         float _size = 5f;
-        bool _ortho = true;
-        public bool orthographic { get { return _ortho; } set { _ortho = value; } }
         public float orthographicSize { get { return _size; } set { _size = value; } }
 
         /// <summary>The first enabled Camera on an active scene object.</summary>
@@ -138,13 +134,6 @@ namespace UnityEngine
             float half = Screen.height / 2f;
             var local = new Vector3((p.x - Screen.width / 2f) / half * _size, (p.y - half) / half * _size, p.z);
             return transform.position + transform.rotation * local;
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            float half = Screen.height / 2f;
-            var local = transform.rotation.Inverse() * (p - transform.position);
-            return new Vector3(local.x / _size * half + Screen.width / 2f, local.y / _size * half + half, local.z);
         }
     }
 }

@@ -85,13 +85,6 @@ namespace UnityEngine
             PlayerPrefs.Reset(); Social.Reset();
         }
 
-        /// <summary>Runs frames until game time has advanced by seconds (60 frames a second).</summary>
-        public static void Run(float seconds)
-        {
-            int n = (int)Math.Ceiling(seconds / (FrameTime * Math.Max(Time.timeScale, 1e-6f)) - 1e-4);
-            for (int i = 0; i < n; i++) Frame();
-        }
-
         /// <summary>One frame: Start, fixed steps (FixedUpdate, physics, WaitForFixedUpdate), Update, coroutines, LateUpdate, destroys.</summary>
         public static void Frame()
         {
@@ -127,12 +120,6 @@ namespace UnityEngine
             foreach (var b in Live()) Send(b, "LateUpdate");
             ProcessDestroys();
             Input.EndFrame();
-        }
-
-        /// <summary>Host API: sends OnApplicationPause(paused) to every live behaviour, as the phone pausing the app would.</summary>
-        public static void ApplicationPause(bool paused)
-        {
-            foreach (var b in Live()) Send(b, "OnApplicationPause", paused);
         }
 
         // ---- messages ----

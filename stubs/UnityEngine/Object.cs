@@ -198,8 +198,6 @@ namespace UnityEngine
         public Vector3 lossyScale { get { return _parent == null ? scale : Vector3.Mul(scale, _parent.lossyScale); } }
 
         public Transform parent { get { return _parent; } set { SetParent(value); } }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
 
         /// <summary>World position is kept. A child of a prefab becomes part of the prefab (an asset).</summary>
         public void SetParent(Transform p)

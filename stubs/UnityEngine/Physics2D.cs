@@ -16,8 +16,6 @@ namespace UnityEngine
         /// <summary>Degrees per second.</summary>
         public float angularVelocity { get; set; }
         public bool isKinematic { get; set; }
-        /// <summary>Stored only (no gravity in this stand-in).</summary>
-        public float gravityScale { get; set; }
         public Vector2 position
         {
             get { return transform.position; }
@@ -118,7 +116,6 @@ namespace UnityEngine
         readonly List<Vector2[]> _paths = new List<Vector2[]> {
             new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) } };
         public Vector2[] points { get { return (Vector2[])_paths[0].Clone(); } set { _paths[0] = (Vector2[])value.Clone(); } }
-        public int pathCount { get { return _paths.Count; } }
         public void SetPath(int index, Vector2[] points)
         {
             while (_paths.Count <= index) _paths.Add(new Vector2[0]);

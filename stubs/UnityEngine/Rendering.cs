@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's assets, rendering, animation and audio (plain, not the real engine): these only
-// hold what is set (nothing is drawn or played); AudioSource counts Play calls, Animator records triggers.
+// hold what is set (nothing is drawn or played).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -40,30 +40,24 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> _values = new Dictionary<string, object>();
         float _speed = 1f;
-        /// <summary>Host record: every trigger set so far, in order.</summary>
-        public List<string> Triggers = new List<string>();
 
         public float speed { get { return _speed; } set { _speed = value; } }
-        public void SetTrigger(string name) { Triggers.Add(name); }
+        public void SetTrigger(string name) { }
         public void SetInteger(string name, int value) { _values[name] = value; }
         public void SetBool(string name, bool value) { _values[name] = value; }
         public void SetFloat(string name, float value) { _values[name] = value; }
-        public int GetInteger(string name) { object v; return _values.TryGetValue(name, out v) && v is int ? (int)v : 0; }
         public bool GetBool(string name) { object v; return _values.TryGetValue(name, out v) && v is bool && (bool)v; }
-        public float GetFloat(string name) { object v; return _values.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
     }
 
     public class AudioSource : Behaviour
     {
         float _volume = 1f;
-        /// <summary>Host record: how many times Play was called.</summary>
-        public int PlayCount;
         public bool mute { get; set; }
         public AudioClip clip { get; set; }
         public float volume { get { return _volume; } set { _volume = value; } }
         public bool loop { get; set; }
         public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; PlayCount++; }
+        public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
     }
 

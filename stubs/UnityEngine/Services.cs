@@ -52,8 +52,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Write(message, LogType.Log); }
-        public static void LogWarning(object message) { Write(message, LogType.Warning); }
-        public static void LogError(object message) { Write(message, LogType.Error); }
         static void Write(object message, LogType type)
         {
             string text = message == null ? "Null" : message.ToString();
@@ -144,30 +142,20 @@ namespace UnityEngine
         static void Set(string key, object value) { Data[key] = value; Write(); }
 
         public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-        public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
         public static string GetString(string key) { return Get(key, ""); }
         public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
         public static bool HasKey(string key) { return Data.ContainsKey(key); }
         public static void SetInt(string key, int value) { Set(key, value); }
         public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
-        public static void DeleteKey(string key) { if (Data.Remove(key)) Write(); }
-        public static void DeleteAll() { Data.Clear(); Write(); }
         public static void Save() { Write(); }
         internal static void Reset() { _data = null; }
     }
 
-    /// <summary>Reads GAME_RESOURCES_DIR (default AppContext.BaseDirectory/Resources); only file names matter.</summary>
+    /// <summary>Reads the Resources folder beside the program (AppContext.BaseDirectory/Resources); only file names matter.</summary>
     public static class Resources
     {
-        static string Root
-        {
-            get
-            {
-                var dir = Environment.GetEnvironmentVariable("GAME_RESOURCES_DIR");
-                return string.IsNullOrEmpty(dir) ? Path.Combine(AppContext.BaseDirectory, "Resources") : dir;
-            }
-        }
+        static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
         static T Make<T>(string file) where T : Object
         {
             if (typeof(T).IsAbstract) return null;

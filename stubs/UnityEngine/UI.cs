@@ -11,7 +11,6 @@ namespace UnityEngine.Events
     {
         List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { _listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
         public void Invoke() { foreach (var l in _listeners.ToArray()) l(); }
         internal UnityEvent Copy()
         {
