@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's assets, rendering, animation and audio (plain, not the real engine): these only
-// hold what is set (nothing is drawn or played); AudioSource counts Play calls, Animator records triggers.
+// hold what is set (nothing is drawn or played; a source counts as playing until its clip's length has passed).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -40,24 +40,18 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> _values = new Dictionary<string, object>();
         float _speed = 1f;
-        /// <summary>Host record: every trigger set so far, in order.</summary>
-        public List<string> Triggers = new List<string>();
 
         public float speed { get { return _speed; } set { _speed = value; } }
-        public void SetTrigger(string name) { Triggers.Add(name); }
+        public void SetTrigger(string name) { }
         public void SetInteger(string name, int value) { _values[name] = value; }
         public void SetBool(string name, bool value) { _values[name] = value; }
         public void SetFloat(string name, float value) { _values[name] = value; }
-        public int GetInteger(string name) { object v; return _values.TryGetValue(name, out v) && v is int ? (int)v : 0; }
         public bool GetBool(string name) { object v; return _values.TryGetValue(name, out v) && v is bool && (bool)v; }
-        public float GetFloat(string name) { object v; return _values.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
     }
 
     public class AudioSource : Behaviour
     {
         float _volume = 1f;
-        /// <summary>Host record: how many times Play was called.</summary>
-        public int PlayCount;
         public bool mute { get; set; }
         public AudioClip clip { get; set; }
         public float volume { get { return _volume; } set { _volume = value; } }
@@ -67,7 +61,7 @@ namespace UnityEngine
         /// <summary>A clip that does not loop stops when it ends.</summary>
         public bool isPlaying { get { return _playing && (loop || clip == null || Time.realtimeSinceStartup < _startTime + clip.length); } }
         /// <summary>A source on an inactive object does not play, as in Unity.</summary>
-        public void Play() { if (gameObject.activeInHierarchy) { _playing = true; _startTime = Time.realtimeSinceStartup; } PlayCount++; }
+        public void Play() { if (gameObject.activeInHierarchy) { _playing = true; _startTime = Time.realtimeSinceStartup; } }
         public void Stop() { _playing = false; }
     }
 
