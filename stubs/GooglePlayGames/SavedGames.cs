@@ -10,9 +10,9 @@ namespace GooglePlayGames.BasicApi.SavedGame
 {
     public enum SavedGameRequestStatus { Success, InternalError, AuthenticationError, BadInputError }
 
-    public enum DataSource { ReadCacheOrNetwork = 1 }
+    public enum DataSource { ReadCacheOrNetwork }
 
-    public enum ConflictResolutionStrategy { UseLongestPlaytime = 1 }
+    public enum ConflictResolutionStrategy { UseLongestPlaytime }
 
     public interface ISavedGameMetadata
     {

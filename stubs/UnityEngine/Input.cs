@@ -7,7 +7,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum KeyCode { None = 0, Escape }
+    public enum KeyCode { Escape }
 
     public struct Touch
     {

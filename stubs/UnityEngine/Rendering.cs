@@ -45,7 +45,6 @@ namespace UnityEngine
         public void SetTrigger(string name) { }
         public void SetInteger(string name, int value) { _values[name] = value; }
         public void SetBool(string name, bool value) { _values[name] = value; }
-        public void SetFloat(string name, float value) { _values[name] = value; }
         public bool GetBool(string name) { object v; return _values.TryGetValue(name, out v) && v is bool && (bool)v; }
     }
 
