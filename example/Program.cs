@@ -65,6 +65,8 @@ public class Program
 				case "move": return Finger(words, TouchPhase.Moved);
 				case "release": return Finger(words, TouchPhase.Ended);
 				case "key":
+					if (words.Length < 2 || words[1] != "escape")
+						return "the one key is escape\n";
 					Input.PressKey(KeyCode.Escape);
 					Frame();
 					return "";
