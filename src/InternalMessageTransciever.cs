@@ -65,10 +65,16 @@ public class InternalMessageTransciever
 	public void ClearBuffers()
 	{
 		lock (_senderBuffer.SyncRoot)
+		{
 			_senderBuffer.Clear();
+			_senderBuffer.CurrentSequenceNumber = 0;
+		}
 
 		lock (_receiverBuffer.SyncRoot)
+		{
 			_receiverBuffer.Clear();
+			_receiverBuffer.CurrentSequenceNumber = 0;
+		}
 	}
 	
 	protected void SendUnreliableMessage(byte[] data)

@@ -138,6 +138,29 @@ public class OnlineMatchTests : IDisposable
 	}
 
 	[Fact]
+	public void AfterAMatchAFreshCopyMeetsThisOneAndTheBallAndBothPaddlesArrive()
+	{
+		var program = TestGame.StartMain();
+		string other = null;
+		for (int match = 0; match < 2; match++)
+		{
+			Run(program, Menus + "press ChooseGame AnyoneClick");
+			Until(program, () => Program.Screen().Contains("Waiting for opponent"));
+			StartOther(Menus + "press ChooseGame AnyoneClick\nwait 4\nscreen\nquit\n");
+			Until(program, () => Adapter().IsServerOrClient);
+			// The other copy's paddle comes by a reliable message.
+			Until(program, () => Program.Screen().Contains("PudLeft(Clone)"));
+			Until(program, () => Program.Screen().Contains("Your opponent is disconneted"));
+			other = _other.StandardOutput.ReadToEnd();
+			_other.WaitForExit();
+			program.Execute("press CancelLoading Hide");
+			Until(program, () => Program.Screen().Contains("menu MainMenu:"));
+		}
+		Assert.Contains("Ball(Clone)", other);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
 	public void CancellingWhileConnectingSaysPleaseWaitAndReturnsToTheMenuWithoutAnAd()
 	{
 		var program = TestGame.StartMain();
