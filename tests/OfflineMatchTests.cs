@@ -245,6 +245,21 @@ public class OfflineMatchTests
 	}
 
 	[Fact]
+	public void YourPaddleMovingFastAsItMeetsTheBallGivesASuperSpin()
+	{
+		var program = Start("SinglePlayerClick");
+		var ball = Ball();
+		WaitFor(program, () => ball.rigidbody2D.velocity.magnitude > 0, 3f);
+		ball.rigidbody2D.position = new Vector2(2.5f, 0f);
+		ball.rigidbody2D.velocity = new Vector2(6f, 0f);
+		program.Execute("touch 1124 360");
+		var behaviour = ball.GetComponent<BallBehaviour>();
+		for (int i = 0; i < 60 && behaviour.SuperSpinCount == 0; i++)
+			program.Execute("move 1124 " + (i % 2 == 0 ? 300 : 420));
+		Assert.Equal(1, behaviour.SuperSpinCount);
+	}
+
+	[Fact]
 	public void AGoalScoresForTheOtherSideAndTheNextServeGoesToTheLoser()
 	{
 		var program = Start("MultiPlayerClick");

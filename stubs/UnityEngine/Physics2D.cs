@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's 2D physics (plain, not the real engine): bodies move by their velocity each fixed
-// step (kinematic ones by MovePosition), circle/box/polygon-bounds overlap tests, triggers, bounces, OverlapPoint.
+// step (kinematic ones by MovePosition), circle/box/polygon-bounds overlap tests, triggers, bounces (a circle that
+// meets a moving body takes the slip along the contact as spin), OverlapPoint.
 using System;
 using System.Collections.Generic;
 
@@ -248,6 +249,10 @@ namespace UnityEngine
                             b.position = b.position + normal * pen;
                             b.velocity = vo + rel - normal * (2f * vn);
                             b.contactVelocity = b.velocity;
+                            // Friction on a moving body: a circle takes the slip along the surface as spin.
+                            Shape ms;
+                            if (vo.magnitude > 0f && mine.GetShape(out ms) && ms.circle)
+                                b.angularVelocity = (rel.y * normal.x - rel.x * normal.y) / ms.r * Mathf.Rad2Deg;
                             if (!done.Add(key)) continue;
                             var hit = new Collision2D { _gameObject = otherGo, _collider = other, _rigidbody = ob,
                                 _contacts = new[] { new ContactPoint2D { _point = point, _normal = normal } } };
