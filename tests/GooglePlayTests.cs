@@ -132,6 +132,18 @@ public class GooglePlayTests : IDisposable
 		Assert.Contains("player \"\"", Program.Screen());
 	}
 
+	[Fact]
+	public void AfterALogoutTheSilentSignInOfARestartFailsAndTheWalletShowsNoName()
+	{
+		var prefs = Directory.CreateTempSubdirectory("game-test-").FullName;
+		StartSignedIn(prefs).Execute("press MasterController Logout");
+		var program = TestGame.StartMain(prefs);
+		program.Execute("wait 0.1");
+		Assert.Equal(1, Printed(@"\[play\] sign-in failed \(silent\)"));
+		Assert.False(Game.Social.IsAuthenticated);
+		Assert.Contains("player \"\"", Program.Screen());
+	}
+
 	[Serializable]
 	public class Foreign { public int Coins = 999; }
 

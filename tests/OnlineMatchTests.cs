@@ -117,7 +117,7 @@ public class OnlineMatchTests : IDisposable
 	public void AnInvitedCopyJoinsFromTheInboxOrAtOnceWhenAutoAccepted(bool autoAccept)
 	{
 		var prefs = Directory.CreateTempSubdirectory("game-test-").FullName;
-		File.WriteAllText(Path.Combine(prefs, "playerprefs.txt"), "i\tWasAuthenticated\t1\n");
+		Run(TestGame.StartMain(prefs), "press MainMenu ButtonClick 2\nwait 0.1");   // signed in once from Leaderboards
 		var program = TestGame.StartMain(prefs);
 		Until(program, () => GameManager.Instance.Social.IsAuthenticated);
 		PlayGamesPlatform.AutoAcceptNextInvitation = autoAccept;

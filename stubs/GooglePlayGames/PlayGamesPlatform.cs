@@ -1,11 +1,13 @@
 // Stand-in for the Google Play games services plug-in's platform (GooglePlayGames.PlayGamesPlatform), plain, not the
-// real plug-in: sign-in for the local player named by GAME_PLAYER_NAME, achievements, increments and scores recorded
+// real plug-in: sign-in for the local player named by GAME_PLAYER_NAME (an interactive sign-in leaves a mark in the
+// prefs folder, SignOut removes it, and a silent sign-in without it fails), achievements, increments and scores recorded
 // and printed ([play] ...), and the main-thread queue through which every plug-in callback arrives at the start of
 // an engine frame (UnityEngine.Engine.FrameStarted).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.Multiplayer;
@@ -73,10 +75,15 @@ namespace GooglePlayGames
             {
                 if (!_localUser.authenticated)
                 {
-                    if (SignInAvailable)
+                    if (SignInAvailable && (!silent || File.Exists(SignInMark)))
                     {
                         string name = Environment.GetEnvironmentVariable("GAME_PLAYER_NAME");
                         _localUser.SignIn(string.IsNullOrEmpty(name) ? "Player" : name);
+                        if (!silent)
+                        {
+                            Directory.CreateDirectory(PlayerPrefs.Folder);
+                            File.WriteAllText(SignInMark, _localUser.userName);
+                        }
                         Console.WriteLine("[play] signed in as " + _localUser.userName + (silent ? " (silent)" : ""));
                         _realTime.EnsureLinked();
                     }
@@ -92,7 +99,11 @@ namespace GooglePlayGames
         {
             if (_localUser.authenticated) Console.WriteLine("[play] signed out");
             _localUser.SignOut();
+            if (File.Exists(SignInMark)) File.Delete(SignInMark);
         }
+
+        /// <summary>The device's mark of an interactive sign-in not yet signed out, in the prefs folder.</summary>
+        private static string SignInMark { get { return Path.Combine(PlayerPrefs.Folder, "playgames-signin"); } }
 
         public void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {

@@ -73,15 +73,17 @@ namespace UnityEngine
     {
         static Dictionary<string, object> _data;
 
-        static string FilePath
+        /// <summary>GAME_PREFS_DIR, default ./prefs.</summary>
+        internal static string Folder
         {
             get
             {
                 var dir = Environment.GetEnvironmentVariable("GAME_PREFS_DIR");
-                if (string.IsNullOrEmpty(dir)) dir = Path.Combine(Directory.GetCurrentDirectory(), "prefs");
-                return Path.Combine(dir, "playerprefs.txt");
+                return string.IsNullOrEmpty(dir) ? Path.Combine(Directory.GetCurrentDirectory(), "prefs") : dir;
             }
         }
+
+        static string FilePath { get { return Path.Combine(Folder, "playerprefs.txt"); } }
 
         static Dictionary<string, object> Data
         {
