@@ -21,9 +21,6 @@ public class DifficultyPickerControlBehaviour : MonoBehaviour
     void Start()
     {
         difficulties = new List<string>() { "easy", "medium", "hard" };
-        // The options menu may already have set the stored value (its Initialize runs from Awake).
-        if (difficulty == null)
-            difficulty = "easy";
     }
 
     public void Down()
