@@ -117,7 +117,7 @@ public class OnlineMatchTests : IDisposable
 	public void AnInvitedCopyJoinsFromTheInboxOrAtOnceWhenAutoAccepted(bool autoAccept)
 	{
 		var prefs = Directory.CreateTempSubdirectory("game-test-").FullName;
-		File.WriteAllText(Path.Combine(prefs, "playerprefs.txt"), "i\tWasAuthenticated\t1\n");
+		Run(TestGame.StartMain(prefs), "press MainMenu ButtonClick 2\nwait 0.1");   // signed in once from Leaderboards
 		var program = TestGame.StartMain(prefs);
 		Until(program, () => GameManager.Instance.Social.IsAuthenticated);
 		PlayGamesPlatform.AutoAcceptNextInvitation = autoAccept;
@@ -134,6 +134,29 @@ public class OnlineMatchTests : IDisposable
 
 		Assert.False(TestGame.Find<MainMenuControllerBehaviour>("MainMenu").IsActive);
 		Assert.Contains("SpawnMatchObjectsOnline Client", _other.StandardOutput.ReadToEnd());
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void AfterAMatchAFreshCopyMeetsThisOneAndTheBallAndBothPaddlesArrive()
+	{
+		var program = TestGame.StartMain();
+		string other = null;
+		for (int match = 0; match < 2; match++)
+		{
+			Run(program, Menus + "press ChooseGame AnyoneClick");
+			Until(program, () => Program.Screen().Contains("Waiting for opponent"));
+			StartOther(Menus + "press ChooseGame AnyoneClick\nwait 4\nscreen\nquit\n");
+			Until(program, () => Adapter().IsServerOrClient);
+			// The other copy's paddle comes by a reliable message.
+			Until(program, () => Program.Screen().Contains("PudLeft(Clone)"));
+			Until(program, () => Program.Screen().Contains("Your opponent is disconneted"));
+			other = _other.StandardOutput.ReadToEnd();
+			_other.WaitForExit();
+			program.Execute("press CancelLoading Hide");
+			Until(program, () => Program.Screen().Contains("menu MainMenu:"));
+		}
+		Assert.Contains("Ball(Clone)", other);
 		Assert.Empty(Engine.Exceptions);
 	}
 
