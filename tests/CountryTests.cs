@@ -1,13 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 /// <summary>
 /// J14: the country from the phone's location, reverse-geocoded by a local HTTP listener that
@@ -52,15 +51,6 @@ public class CountryTests : IDisposable
 		TestGame.Reset();
 	}
 
-	static int FreePort()
-	{
-		var probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		return port;
-	}
-
 	void Serve()
 	{
 		try
@@ -80,17 +70,6 @@ public class CountryTests : IDisposable
 
 	int Requests { get { lock (_requests) return _requests.Count; } }
 
-	/// <summary>Runs frames until the condition holds (the web answer comes in real time), at most 10 s.</summary>
-	static void FramesUntil(Program program, Func<bool> condition)
-	{
-		var clock = Stopwatch.StartNew();
-		while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(10))
-		{
-			program.Execute("wait 0.1");
-			Thread.Sleep(5);
-		}
-	}
-
 	[Fact]
 	public void AtStartTheLocationIsGeocodedAndTheFakeOnlineVersusScreenShowsThatFlag()
 	{
@@ -98,7 +77,7 @@ public class CountryTests : IDisposable
 		var program = TestGame.StartMain();
 		Assert.Equal("", GameManager.Instance.Options.CountryCode);
 
-		FramesUntil(program, () => GameManager.Instance.Options.CountryCode != "");
+		Until(program, () => GameManager.Instance.Options.CountryCode != "");
 
 		Assert.Equal("pl", GameManager.Instance.Options.CountryCode);
 		Assert.Equal("pl", PlayerPrefs.GetString("CountryCode"));
@@ -107,7 +86,7 @@ public class CountryTests : IDisposable
 		program.Execute("press MainMenu ButtonClick 0");
 		program.Execute("press Profile OkClick");
 		program.Execute("press ChooseGame AnyoneClick");
-		FramesUntil(program, () => Program.Screen().Contains("versus:"));
+		Until(program, () => Program.Screen().Contains("versus:"));
 
 		Assert.Matches("versus: [a-z]{2} vs pl\n", Program.Screen().Replace("\r", ""));
 		Assert.Empty(Engine.Exceptions);
@@ -127,7 +106,7 @@ public class CountryTests : IDisposable
 		var master = TestGame.Find<MasterControllerBehaviour>("MasterController");
 		master.StartCoroutine(Watch(master, GameManager.Instance.Geolocation.GetGeographicalCoordinatesAndSaveCountryCoroutine(), () => finished = true));
 
-		FramesUntil(program, () => finished);
+		Until(program, () => finished);
 
 		Assert.Equal(1, Requests);
 		Assert.Equal(stored, GameManager.Instance.Options.CountryCode);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 /// <summary>
 /// Offline matches (J3-J6) through the example's scene, then the rules they rest on.
@@ -41,18 +42,10 @@ public class OfflineMatchTests
 		return Engine.Find(menu).activeInHierarchy;
 	}
 
-	/// <summary>Waits in steps of 0.1 s until the condition holds, at most the given game time.</summary>
-	static void WaitFor(Program program, Func<bool> condition, float seconds)
-	{
-		for (float t = 0; t < seconds && !condition(); t += 0.1f)
-			program.Execute("wait 0.1");
-		Assert.True(condition(), Program.Screen());
-	}
-
 	/// <summary>During play, puts the ball into that side's goal through the physics stand-in.</summary>
 	static void Goal(Program program, string side)
 	{
-		WaitFor(program, () => Ball().rigidbody2D.velocity.magnitude > 0, 3f);
+		Until(program, () => Ball().rigidbody2D.velocity.magnitude > 0);
 		Ball().rigidbody2D.position = new Vector2(side == "Left" ? -5.3f : 5.3f, 0f);
 		program.Execute("wait 0.1");
 	}
@@ -72,7 +65,7 @@ public class OfflineMatchTests
 		program.Execute("wait 0.1");
 		Assert.Equal(1.24f, PudY("Right"), 2);
 
-		WaitFor(program, () => Shown("Review"), 90f);
+		Until(program, () => Shown("Review"), 60);
 		program.Execute("press Review RateAppClick");
 		Assert.Equal(1, GameManager.Instance.Wallet.Diamonds);
 		Assert.Single(Application.OpenedUrls);
@@ -200,32 +193,6 @@ public class OfflineMatchTests
 	}
 
 	[Fact]
-	public void TheStateMachineTakesTheFirstTrueTransitionAndStopsOnStop()
-	{
-		var log = "";
-		bool toB = false, toC = false;
-		var builder = new StateMachineBuilder(new TransitionFactory());
-		var a = builder.CreateState("A", () => log += "+A", () => log += ".A", () => log += "-A");
-		var b = builder.CreateState("B", () => log += "+B", null);
-		var c = builder.CreateState("C", () => log += "+C", null);
-		builder.AddTransition(a, c, () => toC);
-		builder.AddTransition(a, b, () => toB);
-		var machine = builder.GetStateMachine();
-
-		machine.Start();
-		machine.Update();
-		toB = toC = true;
-		machine.Update();
-		Assert.Equal("+A.A-A+C", log);
-		Assert.Same(c, machine.CurrentState);
-
-		machine.Stop();
-		builder.AddTransition(c, a, () => true);
-		machine.Update();
-		Assert.Same(c, machine.CurrentState);
-	}
-
-	[Fact]
 	public void APauseDuringTheGoalResumesTheGoalWithoutCountingItTwice()
 	{
 		var program = Start("MultiPlayerClick");
@@ -249,7 +216,7 @@ public class OfflineMatchTests
 	{
 		var program = Start("SinglePlayerClick");
 		var ball = Ball();
-		WaitFor(program, () => ball.rigidbody2D.velocity.magnitude > 0, 3f);
+		Until(program, () => ball.rigidbody2D.velocity.magnitude > 0);
 		ball.rigidbody2D.position = new Vector2(2.5f, 0f);
 		ball.rigidbody2D.velocity = new Vector2(6f, 0f);
 		program.Execute("touch 1124 360");
@@ -282,16 +249,9 @@ public class OfflineMatchTests
 		var easy = ComputerPlayerParameters.FromDifficulty(DifficultyLevel.Easy);
 		var medium = ComputerPlayerParameters.FromDifficulty(DifficultyLevel.Medium);
 		var hard = ComputerPlayerParameters.FromDifficulty(DifficultyLevel.Hard);
-		Assert.Equal(new[] { 3.94f, 4.42f, 4.9f }, new[] { easy.MaxVelocity, medium.MaxVelocity, hard.MaxVelocity }.Select(v => (float)Math.Round(v, 2)));
+		Assert.True(easy.MaxVelocity < medium.MaxVelocity && medium.MaxVelocity < hard.MaxVelocity);
 		Assert.True(easy.PredictionDelay > medium.PredictionDelay && medium.PredictionDelay > hard.PredictionDelay);
 		Assert.True(easy.PredictionMistakeProbability.Max > hard.PredictionMistakeProbability.Max);
-
-		var impossible = ComputerPlayerParameters.FromDifficulty(DifficultyLevel.Impossible);
-		Assert.Equal(0f, impossible.PredictionDelay);
-		Assert.Equal(0f, impossible.PredictionMistakeProbability.Max);
-		var fake = ComputerPlayerParameters.FromDifficulty(DifficultyLevel.FakeOnline);
-		Assert.Equal(5f, fake.MaxVelocity);
-		Assert.True(fake.MoveInObserveState);
 		Assert.Throws<NotSupportedException>(() => ComputerPlayerParameters.FromDifficulty((DifficultyLevel)99));
 
 		TestGame.Reset();

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi.Multiplayer;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 /// <summary>
 /// Online matches (J10-J12). Two copies are this process (the example's Program) and a second
@@ -39,20 +38,6 @@ public class OnlineMatchTests : IDisposable
 			Environment.SetEnvironmentVariable(setting.Key, setting.Value);
 	}
 
-	static void Run(Program program, string commands)
-	{
-		foreach (var line in commands.Split('\n'))
-			program.Execute(line);
-	}
-
-	/// <summary>A free port of ours (48300-48399) on 127.0.0.1.</summary>
-	static int FreePort()
-	{
-		for (int n = 0, port = 48300 + new System.Random().Next(100); ; n++, port = 48300 + (port - 48299) % 100)
-			try { var probe = new TcpListener(IPAddress.Loopback, port); probe.Start(); probe.Stop(); return port; }
-			catch (SocketException) { Assert.True(n < 100, "no free port in 48300-48399"); }
-	}
-
 	/// <summary>Starts the other copy (Boris) with these commands on its standard input.</summary>
 	void StartOther(string commands)
 	{
@@ -64,16 +49,6 @@ public class OnlineMatchTests : IDisposable
 		_other = Process.Start(start);
 		_other.StandardInput.Write(commands.Replace("\n", Environment.NewLine));
 		_other.StandardInput.Close();
-	}
-
-	static void Until(Program program, Func<bool> condition, double seconds = 15)
-	{
-		var clock = Stopwatch.StartNew();
-		while (!condition())
-		{
-			Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out; screen:\n" + Program.Screen());
-			program.Execute("wait 0.05");
-		}
 	}
 
 	static NetworkMatchCreatorAdapter Adapter()
@@ -197,37 +172,6 @@ public class OnlineMatchTests : IDisposable
 		Until(program, () => Program.Screen().Contains("header=\"Failed\" description=\"Cannot connect with opponent. Try again.\""));
 		program.Execute("wait 7");
 		Assert.DoesNotContain("versus:", Program.Screen());
-	}
-
-	/// <summary>A transport that holds what is sent until the test delivers it (or loses it).</summary>
-	class Wire : IExternalMessageTransciever
-	{
-		public Wire Peer;
-		public readonly List<byte[]> Sent = new List<byte[]>();
-		public event EventHandler<EventArgs<byte[]>> MessageReceived;
-		public bool Immediate;
-
-		public void SendMessage(byte[] data)
-		{
-			if (Immediate) Peer.MessageReceived(Peer, new EventArgs<byte[]>(data));
-			else Sent.Add(data);
-		}
-
-		/// <summary>Delivers the held messages with these indexes, in this order (others are lost).</summary>
-		public void Deliver(params int[] order)
-		{
-			var held = Sent.ToList();
-			Sent.Clear();
-			foreach (int i in order)
-				Peer.MessageReceived(Peer, new EventArgs<byte[]>(held[i]));
-		}
-
-		public static Wire[] Pair(bool immediate)
-		{
-			var a = new Wire { Immediate = immediate, Peer = new Wire { Immediate = immediate } };
-			a.Peer.Peer = a;
-			return new[] { a, a.Peer };
-		}
 	}
 
 	[Fact]

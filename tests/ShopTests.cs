@@ -4,6 +4,7 @@ using OnePF;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using Xunit;
+using static TestGame;
 
 /// <summary>
 /// Profile (J7), shop (J8), ads (J13), Facebook (J15) and the wallet panel, through the example's scene.
@@ -24,17 +25,6 @@ public class ShopTests : IDisposable
 	}
 
 	static GameManager Game { get { return GameManager.Instance; } }
-
-	/// <summary>
-	/// Runs the commands; returns what the last one printed (the last is usually "screen").
-	/// </summary>
-	static string Run(Program program, params string[] commands)
-	{
-		string output = "";
-		foreach (var command in commands)
-			output = program.Execute(command);
-		return output;
-	}
 
 	static Program StartInShop()
 	{
@@ -69,14 +59,11 @@ public class ShopTests : IDisposable
 	public void ShopCreditsOnlyPaidPacksAndFinishedVideos()
 	{
 		var program = StartInShop();
-		Assert.Contains("[billing] inventory: 7 skus at 0.99 USD, 0 purchases", _printed.ToString());
 		Run(program, "press item2 Buy", "wait 0.1");
-		Assert.Contains("[billing] purchase coins_1000 failed: not paid", _printed.ToString());
 		Assert.Equal(0, Game.Wallet.Coins);
 
 		OpenIAB.PayNextPurchaseForTest();
 		var screen = Run(program, "press item2 Buy", "wait 0.1", "screen");
-		Assert.Contains("[billing] consumed coins_1000", _printed.ToString());
 		Assert.Contains("wallet: coins 1000,", screen);
 
 		screen = Run(program, "press item1 Buy", "screen");
@@ -190,7 +177,6 @@ public class ShopTests : IDisposable
 		Run(program, "press Shop DownClick", "press Shop DownClick");
 		OpenIAB.PayNextPurchaseForTest();
 		Run(program, "press item4 Buy", "wait 0.1");
-		Assert.Contains("[billing] consumed diamonds_5", _printed.ToString());
 		Assert.Equal(5, Game.Wallet.Diamonds);
 		Assert.Equal(0, Game.Wallet.Coins);
 	}

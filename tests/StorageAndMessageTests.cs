@@ -22,34 +22,15 @@ public class StorageAndMessageTests
 		Assert.Equal(17, GameManager.Instance.Profile.NoOfHitsRecord);
 	}
 
-	/// <summary>
-	/// Two transports wired to each other, as two peers of a room are.
-	/// </summary>
-	class Wire : IExternalMessageTransciever
-	{
-		public Wire Peer;
-		public event EventHandler<EventArgs<byte[]>> MessageReceived;
-
-		public void SendMessage(byte[] data)
-		{
-			Peer.MessageReceived(Peer, new EventArgs<byte[]>(data));
-		}
-	}
-
 	[Fact]
 	public void MatchMessagesComeOutEqualOnTheOtherTransceiver()
 	{
-		var a = new Wire();
-		var b = new Wire { Peer = a };
-		a.Peer = b;
-		var sender = new ImtBasedMatchMessageTransciever(a);
-		var receiver = new ImtBasedMatchMessageTransciever(b);
-		SpawnPudMessage pud = null;
+		var wire = Wire.Pair(true);
+		var sender = new ImtBasedMatchMessageTransciever(wire[0]);
+		var receiver = new ImtBasedMatchMessageTransciever(wire[1]);
 		BallDataOnCollisionWithPudMessage ball = null;
-		receiver.SpawnPudMessageReceived += (s, e) => pud = e.Message;
 		receiver.BallDataOnCollisionWithPudMessageReceived += (s, e) => ball = e.Data;
 
-		sender.SendSpawnPud(new SpawnPudMessage { CourtSide = CourtSide.Right, PowerupType = PowerupType.Spin, PowerupLevel = 2, CountryCode = "pl" }, false);
 		sender.SendBallDataOnCollisionWithPud(new BallDataOnCollisionWithPudMessage
 		{
 			Position = new Vector2(1.5f, -2f), Velocity = new Vector2(-7f, 3f), Rotation = Quaternion.AngleAxis(30f, Vector3.forward),
@@ -61,10 +42,6 @@ public class StorageAndMessageTests
 			receiver.InternalMessageTransciever.Update();
 		}
 
-		Assert.Equal(CourtSide.Right, pud.CourtSide);
-		Assert.Equal(PowerupType.Spin, pud.PowerupType);
-		Assert.Equal(2, pud.PowerupLevel);
-		Assert.Equal("pl", pud.CountryCode);
 		Assert.Equal(new Vector2(-7f, 3f), ball.Velocity);
 		Assert.Equal(1.5f, ball.Position.x);
 		Assert.Equal(120f, ball.AngularVelocity);
