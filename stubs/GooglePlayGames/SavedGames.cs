@@ -73,12 +73,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
             get
             {
                 string saves = Environment.GetEnvironmentVariable("GAME_SAVES_DIR");
-                if (!string.IsNullOrEmpty(saves))
-                    return saves;
-                string dir = Environment.GetEnvironmentVariable("GAME_PREFS_DIR");
-                if (string.IsNullOrEmpty(dir))
-                    dir = Path.Combine(Directory.GetCurrentDirectory(), "prefs");
-                return Path.Combine(dir, "savedgames");
+                return string.IsNullOrEmpty(saves) ? Path.Combine(UnityEngine.PlayerPrefs.Folder, "savedgames") : saves;
             }
         }
 
