@@ -172,7 +172,7 @@ public class Program
 		if (target == null)
 			return "no object " + objectName + "\n";
 		Button button;
-		if (SceneBuilder.Buttons.TryGetValue(objectName + " " + methodName + (argument == null ? "" : " " + argument), out button))
+		if (SceneBuilder.Buttons.TryGetValue(SceneBuilder.Call(objectName, methodName, argument), out button))
 		{
 			if (!button.gameObject.activeInHierarchy)
 				return button.name + " is hidden\n";

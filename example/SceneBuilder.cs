@@ -80,7 +80,15 @@ public static class SceneBuilder
 	{
 		var call = target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.Instance);
 		button.onClick.AddListener(() => call.Invoke(target, argument == null ? new object[0] : new[] { argument }));
-		Buttons[target.gameObject.name + " " + method + (argument == null ? "" : " " + argument)] = button;
+		Buttons[Call(target.gameObject.name, method, argument)] = button;
+	}
+
+	/// <summary>
+	/// A call as the start's press names it: "OBJECT METHOD [ARG]".
+	/// </summary>
+	public static string Call(string objectName, string method, object argument)
+	{
+		return objectName + " " + method + (argument == null ? "" : " " + argument);
 	}
 
 	/// <summary>
