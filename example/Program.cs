@@ -70,6 +70,13 @@ public class Program
 					Input.PressKey(KeyCode.Escape);
 					Frame();
 					return "";
+				case "background":
+					// The app goes to the background and comes back.
+					Engine.ApplicationPause(true);
+					Frame();
+					Engine.ApplicationPause(false);
+					Frame();
+					return "";
 				case "screen": return Screen();
 				case "autoaccept":
 					// The next invitation arrives as if the player tapped its notification.

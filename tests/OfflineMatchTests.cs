@@ -153,6 +153,26 @@ public class OfflineMatchTests
 	}
 
 	[Fact]
+	public void GoingToTheBackgroundPausesALocalMatchButNotTheDemo()
+	{
+		var program = TestGame.StartMain();
+		Until(program, () => Ball().rigidbody2D.velocity.magnitude > 0);
+		program.Execute("background");
+		Assert.True(Shown("MainMenu"));
+		Assert.False(Shown("Pause"));
+		Assert.NotEqual(Vector2.zero, Ball().rigidbody2D.velocity);
+
+		program = Start("SinglePlayerClick", null, program);
+		Until(program, () => Ball().rigidbody2D.velocity.magnitude > 0);
+		program.Execute("background");
+		Assert.True(Shown("Pause"));
+		var position = Ball().transform.position;
+		program.Execute("wait 1");
+		Assert.Equal(position, Ball().transform.position);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
 	public void OptionsSurviveARestartMuteVibrateAndSetTheNextComputerPlayer()
 	{
 		var folder = TestGame.Reset();

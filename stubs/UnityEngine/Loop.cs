@@ -122,6 +122,12 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        /// <summary>Host API: sends OnApplicationPause(paused) to every live behaviour, as the phone pausing the app would.</summary>
+        public static void ApplicationPause(bool paused)
+        {
+            foreach (var b in Live()) Send(b, "OnApplicationPause", paused);
+        }
+
         // ---- messages ----
         static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
 
