@@ -52,7 +52,9 @@ public class AdvertisementManager : IDisposable
 		InternalDebug.Log(DebugLogLevel.Debug, DebugLogTag.Social, "_interstitialId = " + _interstitialId);
 		if (!_options.IsAdsRemoved)
 		{
-			// Replaces any earlier interstitial object without destroying it.
+			// Destroys any earlier interstitial object before replacing it.
+			if (_interstitial != null)
+				_interstitial.Destroy();
 			_interstitial = new InterstitialAd(_interstitialId);
 			// Load an interstitial ad.
 			_interstitial.LoadAd(CreateAdRequest());
@@ -87,8 +89,8 @@ public class AdvertisementManager : IDisposable
 
 	public void ShowUnityAds(string zoneId, Action<ShowResult> callback)
 	{
-		// Checks readiness of any zone, not the given one.
-		if (Advertisement.isReady())
+		// Checks readiness of the given zone.
+		if (Advertisement.isReady(zoneId))
 			Advertisement.Show(zoneId, new ShowOptions { pause = true, resultCallback = callback });
 		else
 		{

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Globalization;
 using System.Xml;
 using System.Linq;
 
@@ -44,7 +45,7 @@ public class GeolocationManager
 
         InternalDebug.Log(DebugLogLevel.Debug, DebugLogTag.Networking, "location: latitude = " + latitude + ", longtitude = " + longitude);
 
-        WWW www = new WWW("https://maps.googleapis.com/maps/api/geocode/xml?latlng=" + latitude + "," + longitude + "&sensor=true");  // load from web
+        WWW www = new WWW("https://maps.googleapis.com/maps/api/geocode/xml?latlng=" + latitude.ToString(CultureInfo.InvariantCulture) + "," + longitude.ToString(CultureInfo.InvariantCulture) + "&sensor=true");  // load from web
         yield return www;
 
         if (www.error != null)

@@ -82,10 +82,12 @@ public class SaveGameManager
 
 	private void OnSavedGameDataRead(SavedGameRequestStatus status, byte[] data)
 	{
-		// A failed or empty read leaves the current game state untouched.
+		// A failed, empty or unreadable read leaves the current game state untouched.
 		if (status == SavedGameRequestStatus.Success && data != null && data.Length > 0)
 		{
-			SavedGame savedGame = DeserializeSavedGame(data);
+			SavedGame savedGame;
+			try { savedGame = DeserializeSavedGame(data); }
+			catch (SerializationException) { return; }
 			FillGameStateFromSavedGame(savedGame);
 		}
 	}
@@ -99,9 +101,9 @@ public class SaveGameManager
 		var savedGame = CreateSavedGameFromGameState();
 		var data = SerializeSavedGame(savedGame);
 
-		// The played time sent is only the time since the open or the last successful write. For
-		// example, saving 10 minutes after opening sends 10 minutes.
-		SaveGame(_savedGameMetadata, data, DateTime.Now - _startedPlayTime);
+		// The played time sent is the saved game's total plus the time since the open or the last
+		// successful write. For example, saving 10 minutes after opening a 2-hour save sends 2:10.
+		SaveGame(_savedGameMetadata, data, _savedGameMetadata.TotalTimePlayed + (DateTime.Now - _startedPlayTime));
 	}
 
 	private void SaveGame(ISavedGameMetadata game, byte[] savedData, TimeSpan totalPlaytime)
@@ -174,6 +176,7 @@ public class SaveGameManager
 		_options.PowerupType = (PowerupType)savedGame.OptionsPowerupType;
 		_options.NumberOfGamesPlayedFromLastReviewRequest = savedGame.OptionsNumberOfGamesPlayedFromLasReviewRequest;
 		_options.WasNeverClicked = savedGame.OptionsWasNeverClicked;
+		_options.CountryCode = savedGame.OptionsCountryCode;
 
 		_profileManager.GameTimeRecord = savedGame.ProfileGameTimeRecord;
 		_profileManager.LongestActionRecord = savedGame.ProfileLongestActionRecord;

@@ -119,8 +119,8 @@ public class SocialManager
     }
 
     /// <summary>
-    /// Callbacks run while the lock is held. Because the lock is reentrant, a callback that calls
-    /// Authenticate on the same thread adds to the list while it is being enumerated.
+    /// Callbacks run while the lock is held. The queue is emptied before they run, so a callback
+    /// that calls Authenticate on the same thread queues its own callback for the next attempt.
     /// </summary>
     protected void OnAuthenticated(bool success, bool silent)
     {
@@ -140,13 +140,14 @@ public class SocialManager
 
             _eventRaiser.RaiseEvent(AfterAuthenticate, new AuthenticateEventArgs(silent, success));
 
-            foreach (var callback in _pendingAuthenticationCallbacks)
+            var callbacks = _pendingAuthenticationCallbacks.ToArray();
+            // The queue is cleared before notification, so each callback runs once per attempt.
+            _pendingAuthenticationCallbacks.Clear();
+
+            foreach (var callback in callbacks)
             {
                 callback(success);
             }
-
-            // The queue is cleared after notification, so each callback runs once per attempt.
-            _pendingAuthenticationCallbacks.Clear();
         }
     }
 

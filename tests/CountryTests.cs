@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -29,6 +30,7 @@ public class CountryTests : IDisposable
 	readonly HttpListener _listener = new HttpListener();
 	readonly List<string> _requests = new List<string>();
 	readonly string _roomPort = Environment.GetEnvironmentVariable("GAME_ROOM_PORT");
+	readonly CultureInfo _culture = CultureInfo.CurrentCulture;
 	int _code = 200;
 	string _body = Answer("OK", "PL");
 
@@ -48,6 +50,7 @@ public class CountryTests : IDisposable
 		Environment.SetEnvironmentVariable("GAME_WEB_HOST", null);
 		Environment.SetEnvironmentVariable("GAME_LOCATION", null);
 		Environment.SetEnvironmentVariable("GAME_ROOM_PORT", _roomPort);
+		CultureInfo.CurrentCulture = _culture;
 		TestGame.Reset();
 	}
 
@@ -74,6 +77,7 @@ public class CountryTests : IDisposable
 	public void AtStartTheLocationIsGeocodedAndTheFakeOnlineVersusScreenShowsThatFlag()
 	{
 		Environment.SetEnvironmentVariable("GAME_ROOM_PORT", FreePort().ToString());
+		CultureInfo.CurrentCulture = new CultureInfo("pl-PL"); // a phone whose decimal separator is a comma
 		var program = TestGame.StartMain();
 		Assert.Equal("", GameManager.Instance.Options.CountryCode);
 

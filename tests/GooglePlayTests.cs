@@ -1,10 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using GooglePlayGames;
+using GooglePlayGames.BasicApi.SavedGame;
 using UnityEngine;
 using Xunit;
 
@@ -110,6 +110,7 @@ public class GooglePlayTests : IDisposable
 		TestGame.Find<MainMenuControllerBehaviour>("MainMenu").ButtonClick(2);
 		program.Execute("wait 0.1");
 		Assert.Equal(300, Game.Wallet.Coins);
+		System.Threading.Thread.Sleep(1000);
 		Game.SaveGame.SaveGameToServer();
 		program.Execute("wait 0.1");
 
@@ -126,6 +127,14 @@ public class GooglePlayTests : IDisposable
 		Assert.True(Game.Powerups.First(p => p.Type == PowerupType.Speed && p.Level == 1).IsBought);
 		Assert.Equal(77, Game.Profile.OfflineHighScore);
 		Assert.Contains("player \"Ann\"", Program.Screen());
+
+		// Its next save adds its time to the played time the cloud save already holds.
+		Game.SaveGame.SaveGameToServer();
+		var played = TimeSpan.Zero;
+		program.Execute("wait 0.1");
+		Play.SavedGame.OpenWithAutomaticConflictResolution("GameState", DataSource.ReadCacheOrNetwork, ConflictResolutionStrategy.UseLongestPlaytime, (s, m) => played = m.TotalTimePlayed);
+		program.Execute("wait 0.1");
+		Assert.True(played >= TimeSpan.FromSeconds(1), played.ToString());
 
 		TestGame.Find<MasterControllerBehaviour>("MasterController").Logout();
 		Assert.False(Game.Social.IsAuthenticated);
@@ -158,7 +167,7 @@ public class GooglePlayTests : IDisposable
 		var program = StartSignedIn();
 		program.Execute("wait 0.1");
 		Assert.Equal(0, Game.Wallet.Coins);
-		Assert.IsType<SerializationException>(Assert.Single(Engine.Exceptions).GetBaseException());
+		Assert.Empty(Engine.Exceptions);
 	}
 
 	[Fact]
@@ -185,6 +194,15 @@ public class GooglePlayTests : IDisposable
 		Game.Social.Authenticate(r => succeeded += r ? 1 : 0);
 		Assert.Equal(new[] { 2, 3 }, new[] { before, succeeded });
 		Assert.Equal(1, Printed(@"\[play\] signed in"));
+
+		// A callback that tries again after a failed attempt gets the next attempt's result.
+		Game.Social.Logout();
+		PlayGamesPlatform.SignInAvailable = false;
+		bool retried = false;
+		Game.Social.Authenticate(r => { PlayGamesPlatform.SignInAvailable = true; Game.Social.Authenticate(again => retried = again); });
+		program.Execute("wait 0.1");
+		Assert.True(retried);
+		Assert.Empty(Engine.Exceptions);
 	}
 
 	static MatchPlayer Player(CourtSide side, int score, PlayerType type = PlayerType.Human, PlayerLocation location = PlayerLocation.Local)

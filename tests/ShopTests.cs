@@ -81,7 +81,7 @@ public class ShopTests : IDisposable
 		_printed.GetStringBuilder().Clear();
 		var screen = Run(program, "press Pause HomeClick", "wait 0.1", "screen");
 		Assert.Contains("menu MainMenu:", screen);
-		Assert.Equal("[ads] interstitial shown|[ads] interstitial closed|[ads] interstitial loaded", string.Join("|", Lines("[ads]")));
+		Assert.Equal("[ads] interstitial shown|[ads] interstitial closed|[ads] interstitial destroyed|[ads] interstitial loaded", string.Join("|", Lines("[ads]")));
 	}
 
 	[Fact]

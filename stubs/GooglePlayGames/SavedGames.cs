@@ -1,7 +1,8 @@
 // Stand-in for the Google Play games services plug-in's saved games (GooglePlayGames.BasicApi.SavedGame), plain, not
 // the real plug-in: each saved game is a file <GAME_SAVES_DIR>/<filename>.sav (the player's cloud; default
 // <GAME_PREFS_DIR>/savedgames, and GAME_PREFS_DIR defaults to ./prefs, so copies with their own prefs folders can
-// share one cloud); its timestamp is the file's last write time (DateTime.MinValue while the file does not exist).
+// share one cloud); its timestamp is the file's last write time (DateTime.MinValue while the file does not exist), its
+// total played time is kept in <filename>.sav.played (ticks).
 using System;
 using System.Globalization;
 using System.IO;
@@ -17,6 +18,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
     public interface ISavedGameMetadata
     {
         DateTime LastModifiedTimestamp { get; }
+        TimeSpan TotalTimePlayed { get; }
     }
 
     public interface ISavedGameClient
@@ -88,7 +90,8 @@ namespace GooglePlayGames.BasicApi.SavedGame
             {
                 string path = Path.Combine(Folder, filename + ".sav");
                 DateTime stamp = File.Exists(path) ? File.GetLastWriteTime(path) : DateTime.MinValue;
-                metadata = new FileSavedGameMetadata(filename, path, stamp, null, TimeSpan.Zero);
+                TimeSpan played = File.Exists(path + ".played") ? TimeSpan.FromTicks(long.Parse(File.ReadAllText(path + ".played"))) : TimeSpan.Zero;
+                metadata = new FileSavedGameMetadata(filename, path, stamp, null, played);
                 Console.WriteLine("[play] saved game " + filename + " opened (" + (File.Exists(path)
                     ? "last written " + stamp.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : "new") + ")");
             }
@@ -123,6 +126,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(file.FilePath));
                     File.WriteAllBytes(file.FilePath, data);
+                    File.WriteAllText(file.FilePath + ".played", (updateForMetadata.UpdatedPlayedTime ?? file.TotalTimePlayed).Ticks.ToString(CultureInfo.InvariantCulture));
                     written = new FileSavedGameMetadata(file.Filename, file.FilePath, File.GetLastWriteTime(file.FilePath),
                         updateForMetadata.UpdatedDescription ?? file.Description,
                         updateForMetadata.UpdatedPlayedTime ?? file.TotalTimePlayed);
