@@ -17,6 +17,7 @@ public abstract class MenuControllerBehaviour : MonoBehaviour {
   private AudioClip _buttonClickClip;
   private AudioManager _menAudioManager;
   private GoogleAnalyticsV3 _googleAnalytics;
+  private Coroutine _waitForAnimationEndCoroutine;
   #endregion
   #region MenuName
   public abstract string MenuName {
@@ -35,15 +36,18 @@ public abstract class MenuControllerBehaviour : MonoBehaviour {
       return this.gameObject.activeInHierarchy;
     }
     // With an Animator, showing activates the object before the "isActive" bool is set so the show
-    // animation can run; hiding leaves it active for 0.5 s so the hide animation can play first.
+    // animation can run; hiding leaves it active for 0.5 s so the hide animation can play first,
+    // and a show or hide within that time stops the pending switch-off.
     set {
       var animator = this.GetComponent<Animator>();
 
       if (animator != null) {
+        if (this._waitForAnimationEndCoroutine != null)
+          this.StopCoroutine(this._waitForAnimationEndCoroutine);
         if (value)
           this.gameObject.SetActive(value);
         else if (!value && this.IsActive)
-          this.StartCoroutine(this.WaitForAnimationEndCorutine());
+          this._waitForAnimationEndCoroutine = this.StartCoroutine(this.WaitForAnimationEndCorutine());
         animator.SetBool(AnimationActiveControlerProperty, value);
       } else
         this.gameObject.SetActive(value);

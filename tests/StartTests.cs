@@ -46,6 +46,15 @@ public class StartTests
 	}
 
 	[Fact]
+	public void AMenuWithAHideAnimationShownAgainWithinItStaysShown()
+	{
+		var program = TestGame.StartMain();
+		Engine.Find("MainMenu").AddComponent<Animator>();
+		TestGame.Run(program, "press MainMenu ButtonClick 4", "press Profile OkClick", "wait 0.6");
+		Assert.StartsWith("menu MainMenu:", Program.Screen());
+	}
+
+	[Fact]
 	public void TaggedLogLinesReachTheDebugConsoleNewestFirst()
 	{
 		TestGame.StartMain();

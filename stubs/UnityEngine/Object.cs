@@ -103,6 +103,8 @@ namespace UnityEngine
     {
         /// <summary>Runs the routine at once up to its first yield; the engine resumes it later.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
+        /// <summary>The routine is not resumed again.</summary>
+        public void StopCoroutine(Coroutine routine) { routine.done = true; }
     }
 
     public sealed class GameObject : Object
