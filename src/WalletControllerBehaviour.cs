@@ -36,9 +36,17 @@ public class WalletControllerBehaviour : MonoBehaviour
 		_animator.SetBool(AnimationActiveControlerProperty, false);
 	}
 
+	public void OnDestroy()
+	{
+		Game.Wallet.WalletChanged -= _wallet_WalletChanged;
+		Game.Social.BeforeAuthenticate -= Social_BeforeAuthenticate;
+		Game.Social.AfterAuthenticate -= Social_AfterAuthenticate;
+		Game.Social.LoggedOut -= Social_Logouted;
+	}
+
 	/// <summary>
-	/// Subscribes to wallet and social events but never unsubscribes, so the handlers keep this
-	/// object referenced for as long as GameManager lives.
+	/// Subscribes to wallet and social events; OnDestroy unsubscribes, since GameManager outlives
+	/// this object.
 	/// </summary>
 	protected virtual void Initialize()
 	{

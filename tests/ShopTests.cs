@@ -218,6 +218,17 @@ public class ShopTests : IDisposable
 		Assert.Equal(0, Game.Wallet.Coins);
 	}
 
+	[Fact]
+	public void ADestroyedWalletPanelNoLongerFollowsTheWallet()
+	{
+		var program = TestGame.StartMain();
+		var wallet = TestGame.Find<WalletControllerBehaviour>("Wallet");
+		UnityEngine.Object.Destroy(wallet.gameObject);
+		program.Execute("wait 0.1");
+		Game.Wallet.AddCoins(5);
+		Assert.Equal("0", wallet.coinsValueText.text);
+	}
+
 	string[] Lines(string tag)
 	{
 		return Array.FindAll(_printed.ToString().Split('\n'), l => l.StartsWith(tag));
