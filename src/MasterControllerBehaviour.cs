@@ -48,6 +48,7 @@ public class MasterControllerBehaviour : MonoBehaviour
     private int _newInvitationsCounter;
 
     private float _waitForMultiplayerWithAnybodyTimer;
+    private Coroutine _waitForMultiplayerWithAnybodyTimeoutCoroutine;
     private bool _startingFakeOnline;
 
     private bool _peersDisconnected;
@@ -391,14 +392,15 @@ public class MasterControllerBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// The Hidden handler is left attached here, so each SetActiveProfileController call adds
-    /// another copy of profileControllerBehaviour_Hidden.
+    /// Removes what SetActiveProfileController attached, so each call leaves one copy of each
+    /// handler.
     /// </summary>
     private void SetDeactiveAllProfileController()
     {
         profileControllerBehaviour.OkClicked -= profileControllerBehaviour_OkClicked;
         profileControllerBehaviour.OkClicked -= choosePudBeforeMatchControllerBehaviour_OkClicked;
         profileControllerBehaviour.BuyMoreCoinsClicked -= controllerBehaviour_BuyMoreCoinsClicked;
+        profileControllerBehaviour.Hidden -= profileControllerBehaviour_Hidden;
     }
 
     #endregion
@@ -477,7 +479,7 @@ public class MasterControllerBehaviour : MonoBehaviour
 
         _waitForMultiplayerWithAnybodyTimer = 0;
 
-        StartCoroutine(WaitForMultiplayerWithAnybodyTimeoutCoroutine());
+        _waitForMultiplayerWithAnybodyTimeoutCoroutine = StartCoroutine(WaitForMultiplayerWithAnybodyTimeoutCoroutine());
     }
 
     protected IEnumerator WaitForMultiplayerWithAnybodyTimeoutCoroutine()
@@ -1114,6 +1116,12 @@ public class MasterControllerBehaviour : MonoBehaviour
 
         MatchInProgress = false;
 
+        // A timeout left from this setup must not cancel the next one.
+        if (_waitForMultiplayerWithAnybodyTimeoutCoroutine != null)
+        {
+            StopCoroutine(_waitForMultiplayerWithAnybodyTimeoutCoroutine);
+        }
+
         if (matchEnded == false)
         {
             gameControllerBehaviour.BreakMatch();
@@ -1265,13 +1273,16 @@ public class MasterControllerBehaviour : MonoBehaviour
 
     private void ShowInvitationInbox()
     {
-        // Opening the inbox always goes through sign-in first, and the badge is cleared in the
-        // callback.
+        // Opening the inbox always goes through sign-in first; only when it succeeds are the
+        // badge cleared and the inbox opened.
         GameManager.Instance.Social.Authenticate((r) =>
         {
-            mainMenuControllerBehaviour.SetNumberOfInvitation(0);
+            if (r == true)
+            {
+                mainMenuControllerBehaviour.SetNumberOfInvitation(0);
 
-            DisplayInvitationInbox();
+                DisplayInvitationInbox();
+            }
         },
         true);
     }
