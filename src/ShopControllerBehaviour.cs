@@ -72,7 +72,9 @@ public partial class ShopControllerBehaviour : MenuControllerBehaviour {
 
   #region Private methods
   private void ShowUnityAds() {
-    // The not-loaded handler unsubscribes itself only when it fires; each show attaches it again.
+    // The not-loaded handler unsubscribes itself when it fires; a copy left by a shown video is
+    // removed before each show attaches it again.
+    this.Game.Advertisement.UnityAdsIsNotLoaded -= Advertisement_UnityAdsIsNotLoaded;
     this.Game.Advertisement.UnityAdsIsNotLoaded += Advertisement_UnityAdsIsNotLoaded;
     this.Game.Advertisement.ShowUnityAds(null, this.AfterShowUnityAds);
   }
