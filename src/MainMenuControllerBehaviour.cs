@@ -49,11 +49,11 @@ public class MainMenuControllerBehaviour : MenuControllerBehaviour
 		{
 			numberOfInvitationsText.text = count.ToString();
 			// The badge only shows for a positive count; zero or negative hides it.
-			if(count > 0)
+			if(count > 0 && invitationCircleImage != null)
 			{
 				invitationCircleImage.gameObject.SetActive(true);
 			}
-			else
+			else if(invitationCircleImage != null)
 			{
 				invitationCircleImage.gameObject.SetActive(false);
 			}
