@@ -112,8 +112,8 @@ public class BallBehaviour : MonoBehaviour
 
         #region the FAKE!
         // This block runs only on the server, once a rally has been in progress for more than 4
-        // seconds since the last hit. It queues a left-pud state for this machine and sends a
-        // separate right-pud state to the other player.
+        // seconds since the last hit. It queues a left-pud state for this machine and sends the
+        // same state to the other player.
         if (ActionInProgress && _timeSinceHit > 4f && _networkMatchCreatorAdapter != null && _networkMatchCreatorAdapter.IsServer)
         {
             InternalDebug.Log(DebugLogLevel.Debug, DebugLogTag.BallBehaviour, "FAKE FAKE FAKE");
@@ -149,7 +149,7 @@ public class BallBehaviour : MonoBehaviour
                 BetweenOpositeWallsBounceCount = 0,
                 CrazyBallRatio = _pudRight.CrazyBallRatio
             };
-            MatchMessageTranscieverProvider.Instance.MatchMessageTransciever.SendBallDataOnCollisionWithPud(test2);
+            MatchMessageTranscieverProvider.Instance.MatchMessageTransciever.SendBallDataOnCollisionWithPud(_lastBallDataOnCollisionWithPudMessage);
         }
         #endregion
 
@@ -679,8 +679,8 @@ public class BallBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// The remote state replaces local position, motion and counters, then resets the hit timers
-    /// just as a local contact would.
+    /// The remote state replaces local position, motion, counters and crazy-ball ratio, then resets
+    /// the hit timers just as a local contact would.
     /// </summary>
     protected void HandleBallDataOnCollisionWithPudMessage(BallDataOnCollisionWithPudMessage message)
     {
@@ -689,6 +689,7 @@ public class BallBehaviour : MonoBehaviour
         _timeSinceHitOrReset = 0f;
         _timeSinceHit = 0f;
         _firstPudHitOccured = true;
+        _crazyBallRatio = message.CrazyBallRatio;
 
         _trailRenderer.material = GameControllerBehaviour.BallMaterials[_pudPowerups[_lastHitedPudCourtSide]];
     }

@@ -251,8 +251,8 @@ public class InputControllerBehaviour : MonoBehaviour
 		{
 			gameObjectTouch.IsActive = true;
 			gameObjectTouch.TouchPosition = touchInfo.Position;
-			// A zero DeltaTime, as on a mouse press, gives infinite or NaN velocity.
-			gameObjectTouch.TouchVelocity = touchInfo.DeltaPosition / touchInfo.DeltaTime;
+			// A zero DeltaTime, as on a mouse press, gives no velocity.
+			gameObjectTouch.TouchVelocity = touchInfo.DeltaTime > 0f ? touchInfo.DeltaPosition / touchInfo.DeltaTime : Vector2.zero;
 			gameObjectTouch.Phase = touchInfo.Phase;
 			_usedTouchesRegister[touchSourceId].Add(touchInfo.FingerId);
 		}
@@ -274,7 +274,7 @@ public class InputControllerBehaviour : MonoBehaviour
 				gameObjectTouch.IsActive = true;
 				gameObjectTouch.FingerId = touchInfo.FingerId;
 				gameObjectTouch.TouchPosition = (Vector2) worldPoint;
-				gameObjectTouch.TouchVelocity = touchInfo.DeltaPosition / touchInfo.DeltaTime;
+				gameObjectTouch.TouchVelocity = touchInfo.DeltaTime > 0f ? touchInfo.DeltaPosition / touchInfo.DeltaTime : Vector2.zero;
 				gameObjectTouch.Phase = touchInfo.Phase;
 			}
 		}

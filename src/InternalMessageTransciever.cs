@@ -90,11 +90,11 @@ public class InternalMessageTransciever
 			var message = CreateReliableMessage(data, _senderBuffer.CurrentSequenceNumber);
 			_senderBuffer.InsertUnorderedItem(message, _senderBuffer.CurrentSequenceNumber);
 			
+			var sequenceNumber = _senderBuffer.CurrentSequenceNumber;
+			
 			_senderBuffer.CurrentSequenceNumber++;
 			
 			_externalMessageTransciever.SendMessage(message);
-			
-			var sequenceNumber = _senderBuffer.CurrentSequenceNumber;
 			
 			InternalDebug.Log(DebugLogLevel.Debug, DebugLogTag.InternalMessageTransciever, "SendReliableMessage with seq. no. = " + sequenceNumber);
 		}

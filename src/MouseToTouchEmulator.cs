@@ -25,7 +25,7 @@ public class MouseToTouchEmulator
 	{
 		if (client == null)
 			throw new InvalidOperationException("Cannot update because updating client is null. Updating client cannot be null and has to be registered owner.");
-		object owner = _owner.Target;
+		object owner = _owner != null ? _owner.Target : null;
 		if (owner == null)
 			throw new InvalidOperationException("Cannot update because owner does not exit - is null. You need to register owner using RegisterOwner(object) method.");
 		if (!ReferenceEquals(client, owner))

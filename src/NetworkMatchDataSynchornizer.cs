@@ -22,6 +22,13 @@ public class NetworkMatchDataSynchornizer : MonoBehaviour
         MatchMessageTranscieverProvider.Instance.MatchMessageTransciever.MatchDataResumeRequestedChangedMessageReceived += MatchMessageTransciever_MatchDataResumeRequestedChangedMessageReceived;
     }
 
+    void OnDestroy()
+    {
+        MatchMessageTranscieverProvider.Instance.MatchMessageTransciever.MatchDataGoalWaitingForHandleChangedMessageReceived -= MatchMessageTransciever_MatchDataGoalWaitingForHandleChangedMessageReceived;
+        MatchMessageTranscieverProvider.Instance.MatchMessageTransciever.MatchDataPauseRequestedChangedMessageReceived -= MatchMessageTransciever_MatchDataPauseRequestedChangedMessageReceived;
+        MatchMessageTranscieverProvider.Instance.MatchMessageTransciever.MatchDataResumeRequestedChangedMessageReceived -= MatchMessageTransciever_MatchDataResumeRequestedChangedMessageReceived;
+    }
+
     public void SetNetworkMatchCreatorAdapter(NetworkMatchCreatorAdapter networkMatchCreatorAdapter)
     {
         _networkMatchCreatorAdapter = networkMatchCreatorAdapter;

@@ -15,6 +15,11 @@ public class NetworkTransitionSynchornizer : MonoBehaviour
 		MatchMessageTranscieverProvider.Instance.MatchMessageTransciever.TransitionTriggeredMessageReceived += MatchMessageTransciever_TransitionTriggeredMessageReceived;
 	}
 
+	private void OnDestroy()
+	{
+		MatchMessageTranscieverProvider.Instance.MatchMessageTransciever.TransitionTriggeredMessageReceived -= MatchMessageTransciever_TransitionTriggeredMessageReceived;
+	}
+
 	public void UnregisterAllTransitions()
 	{
 		_transitions.Clear();

@@ -243,6 +243,33 @@ public class OnlineMatchTests : IDisposable
 		Assert.Throws<InvalidOperationException>(() => new InternalMessageTransciever(wire[0]).SendMessage(false, new byte[] { 99 }));
 	}
 
+	/// <summary>A transceiver of the other copy whose messages this process's provider receives.</summary>
+	static ImtBasedMatchMessageTransciever OtherCopy()
+	{
+		var toHere = new Wire { Immediate = true, Peer = new Wire() };
+		toHere.Peer.MessageReceived += (s, e) => MatchMessageTranscieverProvider.Instance.GoogleMessageTransciever.ReceiveMessage(e.Data);
+		return new ImtBasedMatchMessageTransciever(toHere);
+	}
+
+	[Fact]
+	public void AHitFromTheOtherCopyBringsItsCrazyBallRatioAndAnEndedSceneHearsNoMoreTransitions()
+	{
+		var program = TestGame.StartMain();
+		Run(program, Menus + "press ChooseGame SinglePlayerClick\nwait 1");
+		var ball = Engine.Objects.First(o => o.GetComponent<BallBehaviour>() != null).GetComponent<BallBehaviour>();
+		var other = OtherCopy();
+		other.SendBallDataOnCollisionWithPud(new BallDataOnCollisionWithPudMessage { Velocity = new Vector2(-7f, 1f), Rotation = Quaternion.identity,
+			ExpectedVelocityMagnitudeOriginalValue = 7f, ExpectedVelocityMagnitudeValue = 7f, LastHitedPudCourtSide = CourtSide.Right, CrazyBallRatio = 1.75f });
+		program.Execute("wait 0.1");
+		Assert.Equal(1.75f, typeof(BallBehaviour).GetField("_crazyBallRatio", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ball));
+
+		UnityEngine.Object.Destroy(Engine.Find("GameController"));
+		program.Execute("wait 0.1");
+		other.SendTransitionTriggered(new TransitionTriggeredMessage { TranstionId = 2 });
+		program.Execute("wait 0.1");
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	static readonly FieldInfo ProviderTransceiver = typeof(MatchMessageTranscieverProvider).GetField("_matchMessageTransciever", BindingFlags.NonPublic | BindingFlags.Instance);
 
 	/// <summary>An adapter whose room connected with these participant ids (or that never connected).</summary>

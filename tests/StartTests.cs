@@ -83,6 +83,12 @@ public class StartTests
 		program.Execute("move 230 600");
 		program.Execute("move 240 610");
 		Assert.True(paddle.rotation > 1f);
+		// Frames in which the finger stays put report no time passed: the tilt stays a number.
+		Input.SetTouches(new Touch { fingerId = 1, phase = TouchPhase.Stationary, position = new Vector2(240f, 610f), deltaTime = 0f });
+		for (int i = 0; i < 3; i++)
+			Engine.Frame();
+		program.Execute("wait 0.1");
+		Assert.False(float.IsNaN(paddle.rotation));
 		program.Execute("release");
 
 		for (int i = 0; i < 10; i++)
