@@ -155,9 +155,9 @@ public class ImtBasedMatchMessageTransciever : IMatchMessageTransceiver {
                 OnMatchDataResumeRequestedChangedDataReceived(e.Data);
                 break;
             default:
-                // An unknown id throws instead of being ignored, so it propagates into the receive
-                // callback.
-                throw new InvalidOperationException("Unknown MessageId");
+                // An unknown id, as from another build, is dropped like a message of unexpected
+                // length.
+                break;
 
         }
 

@@ -11,7 +11,10 @@ public class NetworkTransitionSynchornizer : MonoBehaviour
 	public NetworkTransitionSynchornizer()
 	{
 		_transitions = new Dictionary<int, NetworkTransition>();
-		
+	}
+
+	private void Awake()
+	{
 		MatchMessageTranscieverProvider.Instance.MatchMessageTransciever.TransitionTriggeredMessageReceived += MatchMessageTransciever_TransitionTriggeredMessageReceived;
 	}
 

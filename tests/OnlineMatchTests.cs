@@ -240,34 +240,23 @@ public class OnlineMatchTests : IDisposable
 			CourtSide.Right, "pTrue", "rTrue" }, got);
 		Assert.Equal(new object[] { "ball", "pol" }, local);
 		Assert.Equal(0, sender.InternalMessageTransciever.SenderBufferCount);
-		Assert.Throws<InvalidOperationException>(() => new InternalMessageTransciever(wire[0]).SendMessage(false, new byte[] { 99 }));
-	}
-
-	/// <summary>A transceiver of the other copy whose messages this process's provider receives.</summary>
-	static ImtBasedMatchMessageTransciever OtherCopy()
-	{
-		var toHere = new Wire { Immediate = true, Peer = new Wire() };
-		toHere.Peer.MessageReceived += (s, e) => MatchMessageTranscieverProvider.Instance.GoogleMessageTransciever.ReceiveMessage(e.Data);
-		return new ImtBasedMatchMessageTransciever(toHere);
+		new InternalMessageTransciever(wire[0]).SendMessage(false, new byte[] { 99 });     // an id this build does not know is dropped
+		Assert.Equal(9, got.Count);
 	}
 
 	[Fact]
-	public void AHitFromTheOtherCopyBringsItsCrazyBallRatioAndAnEndedSceneHearsNoMoreTransitions()
+	public void ABallHitByTheOtherPlayersSpinPaddleDriftsAtOnceHereToo()
 	{
 		var program = TestGame.StartMain();
-		Run(program, Menus + "press ChooseGame SinglePlayerClick\nwait 1");
-		var ball = Engine.Objects.First(o => o.GetComponent<BallBehaviour>() != null).GetComponent<BallBehaviour>();
-		var other = OtherCopy();
-		other.SendBallDataOnCollisionWithPud(new BallDataOnCollisionWithPudMessage { Velocity = new Vector2(-7f, 1f), Rotation = Quaternion.identity,
-			ExpectedVelocityMagnitudeOriginalValue = 7f, ExpectedVelocityMagnitudeValue = 7f, LastHitedPudCourtSide = CourtSide.Right, CrazyBallRatio = 1.75f });
+		var ball = Engine.Objects.First(o => o.GetComponent<BallBehaviour>() != null).rigidbody2D;
+		var fromOther = new Wire { Immediate = true, Peer = new Wire() };
+		fromOther.Peer.MessageReceived += (s, e) => MatchMessageTranscieverProvider.Instance.GoogleMessageTransciever.ReceiveMessage(e.Data);
+		// The other player's spin-3 paddle (ratio 1.35) hit the ball; spin drift then starts at once.
+		new ImtBasedMatchMessageTransciever(fromOther).SendBallDataOnCollisionWithPud(new BallDataOnCollisionWithPudMessage { Velocity = new Vector2(8f, 0f),
+			Rotation = Quaternion.identity, AngularVelocity = 1000f, ExpectedVelocityMagnitudeOriginalValue = 8f, ExpectedVelocityMagnitudeValue = 8f,
+			LastHitedPudCourtSide = CourtSide.Left, CrazyBallRatio = 1.35f });
 		program.Execute("wait 0.1");
-		Assert.Equal(1.75f, typeof(BallBehaviour).GetField("_crazyBallRatio", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ball));
-
-		UnityEngine.Object.Destroy(Engine.Find("GameController"));
-		program.Execute("wait 0.1");
-		other.SendTransitionTriggered(new TransitionTriggeredMessage { TranstionId = 2 });
-		program.Execute("wait 0.1");
-		Assert.Empty(Engine.Exceptions);
+		Assert.True(ball.velocity.y > 0.05f, ball.velocity.ToString());
 	}
 
 	static readonly FieldInfo ProviderTransceiver = typeof(MatchMessageTranscieverProvider).GetField("_matchMessageTransciever", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -293,6 +282,9 @@ public class OnlineMatchTests : IDisposable
 		toClient.Peer.MessageReceived += (s, e) => provider.GoogleMessageTransciever.ReceiveMessage(e.Data);
 		var serverSide = new ImtBasedMatchMessageTransciever(toClient);
 		bool serverCondition = false;
+		// The synchronizer of a match whose object is gone hears no more transitions.
+		UnityEngine.Object.Destroy(new GameObject("ended").AddComponent<NetworkTransitionSynchornizer>());
+		Engine.Frame();
 
 		var transitions = new List<NetworkTransition>();
 		foreach (var side in new[] { "p_1", "p_2" })
