@@ -129,6 +129,7 @@ public class OnlineMatchTests : IDisposable
 			other = _other.StandardOutput.ReadToEnd();
 			_other.WaitForExit();
 			program.Execute("press CancelLoading Hide");
+			program.Execute("wait 0.5");
 			Until(program, () => Program.Screen().Contains("menu MainMenu:"));
 		}
 		Assert.Contains("Ball(Clone)", other);
