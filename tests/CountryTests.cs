@@ -10,7 +10,7 @@ using Xunit;
 using static TestGame;
 
 /// <summary>
-/// J14: the country from the phone's location, reverse-geocoded by a local HTTP listener that
+/// The country from the phone's location, reverse-geocoded by a local HTTP listener that
 /// stands for the geocoder (GAME_WEB_HOST points WWW at it).
 /// </summary>
 public class CountryTests : IDisposable

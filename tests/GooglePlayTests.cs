@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J9: Google Play sign-in, leaderboards, achievements, high scores and the cloud save, through the
+/// Google Play sign-in, leaderboards, achievements, high scores and the cloud save, through the
 /// example scene and through SocialManager, GameGoalsManager and SaveGameManager as written.
 /// </summary>
 public class GooglePlayTests : IDisposable
@@ -213,7 +213,7 @@ public class GooglePlayTests : IDisposable
 	[Fact]
 	public void HighScoresAddTheMarginAndBonusToTheStoredTotalOnlyForAWinOfTheRightPlayer()
 	{
-		var program = StartSignedIn();
+		StartSignedIn();
 		Action<string, MatchPlayer, MatchPlayer> report = (difficulty, left, right) =>
 		{
 			Game.Options.Difficulty = difficulty;
@@ -245,7 +245,7 @@ public class GooglePlayTests : IDisposable
 	[Fact]
 	public void WinStreaksFireAtThreeFiveAndTenAndALossOrDrawStartsThemAgain()
 	{
-		var program = StartSignedIn();
+		StartSignedIn();
 		var goals = Game.Goals;
 		foreach (var e in new[] { Match(2, 10), Match(3, 10), Match(10, 4), Match(5, 5), Match(1, 10), Match(0, 10) })
 			goals.ReportAchievementsAfterMatchEnded(e);

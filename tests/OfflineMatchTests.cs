@@ -7,7 +7,7 @@ using Xunit;
 using static TestGame;
 
 /// <summary>
-/// Offline matches (J3-J6) through the example's scene, then the rules they rest on.
+/// Offline matches through the example's scene, then the rules they rest on.
 /// </summary>
 public class OfflineMatchTests
 {

@@ -11,7 +11,7 @@ using Xunit;
 using static TestGame;
 
 /// <summary>
-/// Online matches (J10-J12). Two copies are this process (the example's Program) and a second
+/// Online matches. Two copies are this process (the example's Program) and a second
 /// running copy of the example started as a process; both meet on a free loopback port.
 /// </summary>
 public class OnlineMatchTests : IDisposable

@@ -7,7 +7,7 @@ using Xunit;
 using static TestGame;
 
 /// <summary>
-/// Profile (J7), shop (J8), ads (J13), Facebook (J15) and the wallet panel, through the example's scene.
+/// Profile, shop, ads, Facebook and the wallet panel, through the example's scene.
 /// </summary>
 public class ShopTests : IDisposable
 {
