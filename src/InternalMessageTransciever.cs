@@ -48,8 +48,7 @@ public class InternalMessageTransciever
 		{
 			foreach (var bufferItem in _senderBuffer.Items)
 			{
-				var data = bufferItem.Data;
-				_externalMessageTransciever.SendMessage(data);
+				_externalMessageTransciever.SendMessage(bufferItem.Data);
 			}
 		}
 	}
@@ -113,8 +112,7 @@ public class InternalMessageTransciever
 		byte messageType = 0;
 		SetBit(ref messageType,	MessageTypeBitIndexForIsReliable, false);
 		
-		var message = CreateMessage(data, messageType, UnreliableMessageOffset);
-		return message;
+		return CreateMessage(data, messageType, UnreliableMessageOffset);
 	}
 	
 	protected byte[] CreateReliableMessage(byte[] data, uint sequenceNumber)
@@ -168,8 +166,7 @@ public class InternalMessageTransciever
 		var messageType = message[0];
 		isAck = GetBit(messageType, MessageTypeBitIndexForIsAck);
 		
-		var sequenceNumberInBytes = message;
-		sequenceNumber = BitConverter.ToUInt32(sequenceNumberInBytes, 1);
+		sequenceNumber = BitConverter.ToUInt32(message, 1);
 		
 		return data;
 	}
