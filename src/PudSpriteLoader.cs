@@ -12,7 +12,7 @@ public class PudSpriteLoader
 	{
 		var allSprites = Resources.LoadAll<Sprite>("PudSprites").ToList();
 		var courtSides = Enum.GetValues(typeof(CourtSide));
-		var croupowerupTypests = Enum.GetValues(typeof(PowerupType));
+		var powerupTypes = Enum.GetValues(typeof(PowerupType));
 		
 		var spritesMap = new Dictionary<CourtSide, Dictionary<PowerupType, Sprite[][]>>();
 		
@@ -24,7 +24,7 @@ public class PudSpriteLoader
 			var partialMap = new Dictionary<PowerupType, Sprite[][]>();
 			spritesMap.Add(courtSide, partialMap);
 			
-			foreach (PowerupType powerupType in croupowerupTypests)
+			foreach (PowerupType powerupType in powerupTypes)
 			{
 				if (powerupType == PowerupType.None)
 					continue;
@@ -36,16 +36,16 @@ public class PudSpriteLoader
 				
 				for (int powerupLevel = 0; powerupLevel < maxLevel; powerupLevel++)
 				{
-					var tmpLevel = powerupLevel + 1;
+					var level = powerupLevel + 1;
 					
-					var maxAnimationFrameIndex = powerupType == PowerupType.Boss ? 1 : 5;
+					var animationFrameCount = powerupType == PowerupType.Boss ? 1 : 5;
 					
-					var frameAnimationSprites = new Sprite[maxAnimationFrameIndex];
+					var frameAnimationSprites = new Sprite[animationFrameCount];
 					powerupLevelSprites[powerupLevel] = frameAnimationSprites;
 					
-					for (int animationFrameIndex = 0; animationFrameIndex < maxAnimationFrameIndex; animationFrameIndex++)
+					for (int animationFrameIndex = 0; animationFrameIndex < animationFrameCount; animationFrameIndex++)
 					{
-						var spriteName = SpriteName(courtSide, powerupType, tmpLevel, animationFrameIndex);
+						var spriteName = SpriteName(courtSide, powerupType, level, animationFrameIndex);
 						var sprite = allSprites.Find(s => s.name == spriteName);
 						frameAnimationSprites[animationFrameIndex] = sprite;
 					}
