@@ -15,7 +15,7 @@ public abstract class MenuControllerBehaviour : MonoBehaviour {
   #region Private variables
   private MenuControllerBehaviour _parent;
   private AudioClip _buttonClickClip;
-  private AudioManager _menAudioManager;
+  private AudioManager _menuAudioManager;
   private GoogleAnalyticsV3 _googleAnalytics;
   private Coroutine _waitForAnimationEndCoroutine;
   #endregion
@@ -85,7 +85,7 @@ public abstract class MenuControllerBehaviour : MonoBehaviour {
   /// </summary>
   public void Awake() {
     this._buttonClickClip = Resources.Load<AudioClip>("Audio/button-click");
-    this._menAudioManager = new AudioManager(this.gameObject, this);
+    this._menuAudioManager = new AudioManager(this.gameObject, this);
 
     var buttons = this.GetComponentsInChildren<Button>();
     if (buttons != null) {
@@ -172,7 +172,7 @@ public abstract class MenuControllerBehaviour : MonoBehaviour {
   
   protected virtual void PlayButtonClickSound() {
     if (this._buttonClickClip != null && Game.Options.IsSound) {
-      this._menAudioManager.PlayAndDestroy(this._buttonClickClip, 1f);
+      this._menuAudioManager.PlayAndDestroy(this._buttonClickClip, 1f);
     }
   }
   #endregion

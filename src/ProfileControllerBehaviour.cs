@@ -169,8 +169,8 @@ public class ProfileControllerBehaviour : MenuControllerBehaviour {
 
     // Falls back to the first powerup when none matches the stored type and level. An empty
     // Game.Powerups list throws here.
-    var selectedPudIndex = this._powerups.FirstOrDefault(o => o.Type == Game.Options.PowerupType && o.Level == Game.Options.PowerupLevel);
-    this.SetSelectedPowerup(selectedPudIndex ?? _powerups[0]);
+    var selectedPowerup = this._powerups.FirstOrDefault(o => o.Type == Game.Options.PowerupType && o.Level == Game.Options.PowerupLevel);
+    this.SetSelectedPowerup(selectedPowerup ?? _powerups[0]);
   }
 
   private void Wallet_WalletChanged(object sender, GameWalletEventArgs e) {

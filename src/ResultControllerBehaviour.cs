@@ -130,40 +130,40 @@ public class ResultControllerBehaviour : MenuControllerBehaviour {
   /// Easy, Medium or Hard if the right player wins. Any other game: flat 20.
   /// </summary>
   private void EarnCoins(MatchEndedEventArgs e) {
-    var buff = 0;
+    var earnedCoins = 0;
     if (e.IsNetworkGame) {
-      buff += 30;
+      earnedCoins += 30;
 
       if (e.PlayerRight.Score > e.PlayerLeft.Score) {
-        buff += e.PlayerRight.Score - e.PlayerLeft.Score;
-        buff += 50;
+        earnedCoins += e.PlayerRight.Score - e.PlayerLeft.Score;
+        earnedCoins += 50;
       }
     } else if (e.IsLocalGameWithComputer) {
-      buff += 10;
+      earnedCoins += 10;
 
       if (e.PlayerRight.Score > e.PlayerLeft.Score) {
-        buff += e.PlayerRight.Score - e.PlayerLeft.Score;
+        earnedCoins += e.PlayerRight.Score - e.PlayerLeft.Score;
 
         switch (Game.Options.DifficultyAsDifficultyLevel) {
           case DifficultyLevel.Easy:
-            buff += 20;
+            earnedCoins += 20;
             break;
           case DifficultyLevel.Medium:
-            buff += 30;
+            earnedCoins += 30;
             break;
           case DifficultyLevel.Hard:
-            buff += 40;
+            earnedCoins += 40;
             break;
         }
       }
     } else {
-      buff += 20;
+      earnedCoins += 20;
     }
 
     // Coins are credited every time this runs, so each call pays again.
-    this.Game.Wallet.AddCoins(buff);
+    this.Game.Wallet.AddCoins(earnedCoins);
 
-    this.numberOfEarnedCoins.text = buff.ToString();
+    this.numberOfEarnedCoins.text = earnedCoins.ToString();
   }
   #endregion
 }

@@ -59,7 +59,7 @@ public static class SecurePlayerPrefs
 		return int.TryParse(text, out integer) ? integer : defaultValue;
 	}
 
-	public static float GetInt(string key, float defaultValue)
+	public static float GetFloat(string key, float defaultValue)
 	{
 		var text = GetString(key, defaultValue.ToString(CultureInfo.InvariantCulture));
 		float number;
