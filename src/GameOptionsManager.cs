@@ -287,8 +287,7 @@ public class GameOptionsManager
         {
             if (!_numberOfGamesPlayedFromLastReviewRequest.HasValue)
             {
-                var numberOfGamesPlayedFromLastReviewRequest = PlayerPrefs.GetInt("NumberOfGamesPlayedFromLastReviewRequest", 0);
-                _numberOfGamesPlayedFromLastReviewRequest = numberOfGamesPlayedFromLastReviewRequest;
+                _numberOfGamesPlayedFromLastReviewRequest = PlayerPrefs.GetInt("NumberOfGamesPlayedFromLastReviewRequest", 0);
             }
 
             return _numberOfGamesPlayedFromLastReviewRequest.Value;
@@ -298,8 +297,7 @@ public class GameOptionsManager
             if (!_numberOfGamesPlayedFromLastReviewRequest.HasValue || _numberOfGamesPlayedFromLastReviewRequest.Value != value)
             {
                 _numberOfGamesPlayedFromLastReviewRequest = value;
-                var numberOfGamesPlayedFromLastReviewRequest = value;
-                PlayerPrefs.SetInt("NumberOfGamesPlayedFromLastReviewRequest", numberOfGamesPlayedFromLastReviewRequest);
+                PlayerPrefs.SetInt("NumberOfGamesPlayedFromLastReviewRequest", value);
             }
         }
     }

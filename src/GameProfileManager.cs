@@ -26,8 +26,7 @@ public class GameProfileManager
         {
             if (!_gameTimeRecord.HasValue)
             {
-                var gameTimeRecord = SecurePlayerPrefs.GetInt("GameTimeRecord", 0);
-                _gameTimeRecord = gameTimeRecord;
+                _gameTimeRecord = SecurePlayerPrefs.GetInt("GameTimeRecord", 0);
             }
 
             return _gameTimeRecord.Value;
@@ -45,8 +44,7 @@ public class GameProfileManager
         {
             if (!_longestActionRecord.HasValue)
             {
-                var longestActionRecord = SecurePlayerPrefs.GetInt("LongestActionRecord", 0);
-                _longestActionRecord = longestActionRecord;
+                _longestActionRecord = SecurePlayerPrefs.GetInt("LongestActionRecord", 0);
             }
             
             return _longestActionRecord.Value;
@@ -64,8 +62,7 @@ public class GameProfileManager
         {
             if (!_noOfHitsRecord.HasValue)
             {
-                var noOfHitsRecord = SecurePlayerPrefs.GetInt("NoOfHitsRecord", 0);
-                _noOfHitsRecord = noOfHitsRecord;
+                _noOfHitsRecord = SecurePlayerPrefs.GetInt("NoOfHitsRecord", 0);
             }
 
             return _noOfHitsRecord.Value;
@@ -83,8 +80,7 @@ public class GameProfileManager
         {
             if (!_superSpinRecord.HasValue)
             {
-                var superSpinRecord = SecurePlayerPrefs.GetInt("SuperSpinRecord", 0);
-                _superSpinRecord = superSpinRecord;
+                _superSpinRecord = SecurePlayerPrefs.GetInt("SuperSpinRecord", 0);
             }
 
             return _superSpinRecord.Value;
@@ -104,8 +100,7 @@ public class GameProfileManager
             {
                 // Stored as a string because the value is a long, with "0" as the default.
                 // Int64.Parse throws FormatException if the stored text is not an integer.
-                var offlineHighScore = SecurePlayerPrefs.GetString("OfflineHighScore", "0");
-                _offlineHighScore = Int64.Parse(offlineHighScore);
+                _offlineHighScore = Int64.Parse(SecurePlayerPrefs.GetString("OfflineHighScore", "0"));
             }
 
             return _offlineHighScore.Value;
@@ -124,8 +119,7 @@ public class GameProfileManager
             if (!_onlineHighScore.HasValue)
             {
                 // Uses the same string storage and parse rules as OfflineHighScore.
-                var onlineHighScore = SecurePlayerPrefs.GetString("OnlineHighScore", "0");
-                _onlineHighScore = Int64.Parse(onlineHighScore);
+                _onlineHighScore = Int64.Parse(SecurePlayerPrefs.GetString("OnlineHighScore", "0"));
             }
             return _onlineHighScore.Value;
         }

@@ -69,9 +69,7 @@ public class GameWalletManager
     public int AddCoins(int coinsToAdd)
     {
         this.Coins += coinsToAdd;
-        int newCoinsValue = this.Coins;
-
-        return newCoinsValue;
+        return this.Coins;
     }
 
     public int RemoveCoins(int coinsToRemove)
@@ -93,9 +91,7 @@ public class GameWalletManager
     public int AddDiamonds(int diamondsToAdd)
     {
         this.Diamonds += diamondsToAdd;
-        int newDiamondsValue = this.Diamonds;
-
-        return newDiamondsValue;
+        return this.Diamonds;
     }
 
     public int RemoveDiamonds(int diamondsToRemove)

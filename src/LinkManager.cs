@@ -21,9 +21,7 @@ public class LinkManager
 
     public void RateApp()
     {
-        string marektLink = GetMarektLink();
-
-        Application.OpenURL(marektLink);
+        Application.OpenURL(GetMarektLink());
     }
 
     /// <summary>
@@ -32,10 +30,6 @@ public class LinkManager
     /// </summary>
     static string GetMarektLink()
     {
-        string marketLink = null;
-
-        marketLink = androidAppStoreLink;
-
-        return marketLink;
+        return androidAppStoreLink;
     }
 }

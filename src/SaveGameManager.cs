@@ -220,8 +220,7 @@ public class SaveGameManager
 		formatter.Binder = new SavedGameBinder();
 		memStream.Write(arrBytes, 0, arrBytes.Length);
 		memStream.Seek(0, SeekOrigin.Begin);
-		var obj = (SavedGame)formatter.Deserialize(memStream);
-		return obj;
+		return (SavedGame)formatter.Deserialize(memStream);
 	}
 
 	private sealed class SavedGameBinder : SerializationBinder

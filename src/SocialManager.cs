@@ -153,12 +153,10 @@ public class SocialManager
 
     protected Action<Action<bool>> GetAuthenticationMethod(bool silent)
     {
-        Action<Action<bool>> result = cb =>
+        return cb =>
         {
             GooglePlayGames.PlayGamesPlatform.Instance.Authenticate(cb, silent);
         };
-
-        return result;
     }
 
     public void Logout()
