@@ -281,16 +281,13 @@ public class ComputerPlayer
 
         float ballDistX = BallDistance().x;
         // Linear extrapolation to the paddle's X, with wall bounces ignored.
-        float predictedY = _ballRigidBody.position.y + _ballRigidBody.velocity.y * ballDistX / _ballRigidBody.velocity.x;
-
-        return predictedY;
+        return _ballRigidBody.position.y + _ballRigidBody.velocity.y * ballDistX / _ballRigidBody.velocity.x;
     }
 
     protected float CalculateInaccuracyOffset()
     {
         float ballVelocityRatio = BallVelocityRatio();
-        float inaccuracyOffset = UnityEngine.Random.Range(-1f, 1f) * _parameters.PredictionInaccuracyMaxRadius.Lerp(ballVelocityRatio);
-        return inaccuracyOffset;
+        return UnityEngine.Random.Range(-1f, 1f) * _parameters.PredictionInaccuracyMaxRadius.Lerp(ballVelocityRatio);
     }
 
     protected bool SpinActionAllowed()

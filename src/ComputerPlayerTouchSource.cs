@@ -28,12 +28,10 @@ public class ComputerPlayerTouchSource : ITouchSource
         _ballObject = ballObject;
         _difficultyLevel = difficultyLevel;
 
-        var pudRigidBodies = new List<Rigidbody2D>();
         var touches = new List<TouchInfo>();
         var players = new List<ComputerPlayer>();
         if (_pudLeftObject != null)
         {
-            pudRigidBodies.Add(_pudLeftObject.GetComponent<Rigidbody2D>());
             // Starting in Ended makes the first update report Began.
             touches.Add(new TouchInfo { Phase = TouchPhase.Ended });
             players.Add(new ComputerPlayer(
@@ -44,7 +42,6 @@ public class ComputerPlayerTouchSource : ITouchSource
 
         if (_pudRightObject != null)
         {
-            pudRigidBodies.Add(_pudRightObject.GetComponent<Rigidbody2D>());
             touches.Add(new TouchInfo { Phase = TouchPhase.Ended });
             players.Add(new ComputerPlayer(
                 _pudRightObject.GetComponent<PudBehaviour>(),

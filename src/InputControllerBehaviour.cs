@@ -167,8 +167,7 @@ public class InputControllerBehaviour : MonoBehaviour
 	{
 		for (int i = 0; i < _touchSources.Length; i++)
 		{
-			TouchInfo[] touches = _touchSources[i].Touches;
-			_cachedTouches[i] = touches;
+			_cachedTouches[i] = _touchSources[i].Touches;
 		}
 	}
 
@@ -273,7 +272,7 @@ public class InputControllerBehaviour : MonoBehaviour
 
 				gameObjectTouch.IsActive = true;
 				gameObjectTouch.FingerId = touchInfo.FingerId;
-				gameObjectTouch.TouchPosition = (Vector2) worldPoint;
+				gameObjectTouch.TouchPosition = worldPoint;
 				gameObjectTouch.TouchVelocity = touchInfo.DeltaTime > 0f ? touchInfo.DeltaPosition / touchInfo.DeltaTime : Vector2.zero;
 				gameObjectTouch.Phase = touchInfo.Phase;
 			}

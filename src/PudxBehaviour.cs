@@ -33,7 +33,7 @@ public class PudxBehaviour : MonoBehaviour
 	public void ApplyTouch(bool isActive, Vector2 touchPosition, Vector2 touchVelocity)
 	{
 		ApplyTouchForLinearVelocity(isActive, touchPosition, touchVelocity);
-		ApplyTouchForAngularVelocity2(isActive, touchPosition, touchVelocity);
+		ApplyTouchForAngularVelocity(isActive, touchPosition, touchVelocity);
 	}
 
 	protected void ApplyTouchForLinearVelocity(bool isActive, Vector2 touchPosition, Vector2 touchVelocity)
@@ -58,8 +58,7 @@ public class PudxBehaviour : MonoBehaviour
 				// Dividing by the fixed step makes the body cover the whole scaled gap in one
 				// physics step.
 				float velocity = displacement / Time.fixedDeltaTime;
-				Vector2 vector2 = new Vector2(0f, velocity);
-				r2dobj.velocity = vector2;
+				r2dobj.velocity = new Vector2(0f, velocity);
 			}
 			else
 				r2dobj.position += new Vector2(0f, displacement);
@@ -72,7 +71,7 @@ public class PudxBehaviour : MonoBehaviour
 	/// Tilts the paddle toward the swipe direction, capped at 38 degrees and scaled by horizontal
 	/// distance, and springs back to level when released.
 	/// </summary>
-	protected void ApplyTouchForAngularVelocity2(bool isActive, Vector2 touchPosition, Vector2 touchVelocity)
+	protected void ApplyTouchForAngularVelocity(bool isActive, Vector2 touchPosition, Vector2 touchVelocity)
 	{
 		float displacement;
 		// calculate touch displacement taking ratio and lesser altitude into account

@@ -22,7 +22,7 @@ public class Rigidbody2DCopy {
     /// </summary>
     public static Rigidbody2DCopy FromRigidbody2D(Rigidbody2D rigidbody) {
 
-        Rigidbody2DCopy copy = new Rigidbody2DCopy {
+        return new Rigidbody2DCopy {
 
             Position = rigidbody.position,
             Velocity = rigidbody.velocity,
@@ -30,8 +30,6 @@ public class Rigidbody2DCopy {
             AngularVelocity = rigidbody.angularVelocity
 
         };
-
-        return copy;
 
     }
 

@@ -75,7 +75,7 @@ public class StartMatchRequestFactory
     {
         // The demo allows a wider inclination range than normal matches (31 instead of 21) and
         // leaves MaxPauseCount at 0.
-        StartMatchRequest request = new StartMatchRequest()
+        return new StartMatchRequest()
         {
             IsDemo = true,
             GlobalOptions = options,
@@ -88,8 +88,6 @@ public class StartMatchRequestFactory
             PlayerLeftSetup = new StartMatchPlayerSetup(CourtSide.Left, PlayerType.Computer, PlayerLocation.Local, new Powerup()),
             PlayerRightSetup = new StartMatchPlayerSetup(CourtSide.Right, PlayerType.Computer, PlayerLocation.Local, new Powerup())
         };
-
-        return request;
     }
 
     protected StartMatchRequest CreateDefault(GameOptionsManager options, bool isFakeOnline, PlayerType playerLeftType, PlayerType playerRightType, PlayerLocation playerLeftLocation, PlayerLocation playerRightLocation, Powerup playerLeftPowerup, Powerup playerRightPowerup)

@@ -63,8 +63,7 @@ namespace Mathematics
             float dot = Vector2.Dot(lhs, rhs);
             float det = PseudoCross(lhs, rhs);
 
-            float dst = Mathf.Atan2(det, dot);
-            return dst;
+            return Mathf.Atan2(det, dot);
         }
 
         public static float AngleInDeg(Vector2 lhs, Vector2 rhs)
