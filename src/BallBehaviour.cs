@@ -134,21 +134,6 @@ public class BallBehaviour : MonoBehaviour
                 CrazyBallRatio = _pudLeft.CrazyBallRatio
             };
 
-            var test2 = new BallDataOnCollisionWithPudMessage()
-            {
-                Position = new Vector2(3.26f, 2.26f),
-                Velocity = -new Vector2(3.26f, 2.26f).normalized * _expectedVelocityMagnitude.Value,
-                Rotation = _transform.rotation,
-                AngularVelocity = 0f,
-                ExpectedVelocityMagnitudeOriginalValue = _expectedVelocityMagnitude.OriginalValue,
-                ExpectedVelocityMagnitudeValue = _expectedVelocityMagnitude.Value,
-                LastHitedPudCourtSide = CourtSide.Right,
-                InclinationCorrectionRequested = false,
-                RotationCorrectionAfterWallHitRequested = false,
-                LastHitedWall = WallType.Top,
-                BetweenOpositeWallsBounceCount = 0,
-                CrazyBallRatio = _pudRight.CrazyBallRatio
-            };
             MatchMessageTranscieverProvider.Instance.MatchMessageTransciever.SendBallDataOnCollisionWithPud(_lastBallDataOnCollisionWithPudMessage);
         }
         #endregion
@@ -428,7 +413,7 @@ public class BallBehaviour : MonoBehaviour
         if (Mathf.Abs(_rigidbody2D.angularVelocity) > MaxAngularVelocityMagnitue)
         {
             _superSpinCount++;
-            _rigidbody2D.angularVelocity = Mathf.Clamp(_rigidbody2D.angularVelocity, -3900f, MaxAngularVelocityMagnitue);
+            _rigidbody2D.angularVelocity = Mathf.Clamp(_rigidbody2D.angularVelocity, -MaxAngularVelocityMagnitue, MaxAngularVelocityMagnitue);
         }
     }
 
@@ -462,8 +447,7 @@ public class BallBehaviour : MonoBehaviour
         Vector3 angularVelocity = Vector3.forward * _rigidbody2D.angularVelocity * Mathf.Deg2Rad;
 
         Vector3 deviation = -Vector3.Cross(velocity, _collider.radius * angularVelocity / (2f * Mathf.PI));
-        float crazyBallRatio = _crazyBallRatio;
-        _rigidbody2D.velocity += (Vector2)deviation * SpinDeviationRatio * spinRatio * crazyBallRatio;
+        _rigidbody2D.velocity += (Vector2)deviation * SpinDeviationRatio * spinRatio * _crazyBallRatio;
     }
 
     protected void UpdateInclinationCorrectionBehaviour()
@@ -509,8 +493,8 @@ public class BallBehaviour : MonoBehaviour
 
             inclination *= 0.66f;
 
-            Quaternion rot2 = Quaternion.AngleAxis(inclination, Vector3.forward);
-            _rigidbody2D.velocity = rot2 * _rigidbody2D.velocity;
+            Quaternion rotation = Quaternion.AngleAxis(inclination, Vector3.forward);
+            _rigidbody2D.velocity = rotation * _rigidbody2D.velocity;
         }
     }
 
@@ -556,9 +540,8 @@ public class BallBehaviour : MonoBehaviour
         // With a radius of 0.5 and a speed of 6.28, the ball makes 2 revolutions per second, which
         // sets the animator speed to 0.24.
         float revolutionsPerSecond = velocity.magnitude / (ballRadius * 2f * Mathf.PI);   // revolutions == nr of full circles, so 1f means 1 full circle
-        float revolutionsPerSecondConsideringOriginalVelocity = revolutionsPerSecond;
 
-        _rendererAnimator.speed = revolutionsPerSecondConsideringOriginalVelocity * 0.06f / 0.5f;
+        _rendererAnimator.speed = revolutionsPerSecond * 0.06f / 0.5f;
     }
 
     protected void OnCollisionWithPud(CourtSide pudCourtSide)

@@ -148,11 +148,11 @@ public class PudBehaviour : MonoBehaviour
 		// paddle adds.
 		var renderOffset = _rendererObjectTransform.position.y;
 
-		var pudHeight = SliderLimitsCorrection();
+		var correction = SliderLimitsCorrection();
 
-		if (renderOffset < _sliderJoint.limits.min + pudHeight || renderOffset > _sliderJoint.limits.max - pudHeight)
+		if (renderOffset < _sliderJoint.limits.min + correction || renderOffset > _sliderJoint.limits.max - correction)
 		{
-			renderOffset = Mathf.Clamp(renderOffset, _sliderJoint.limits.min + pudHeight, _sliderJoint.limits.max - pudHeight);
+			renderOffset = Mathf.Clamp(renderOffset, _sliderJoint.limits.min + correction, _sliderJoint.limits.max - correction);
 			var newPosition = new Vector3(_initialHorizontalPosition + (_renderingGroupHorizontalOffset * FatAssRatio), renderOffset);
 			_renderingGroupTransform.position = newPosition;
 		}
@@ -301,9 +301,7 @@ public class PudBehaviour : MonoBehaviour
     {
         // At the base ratio 0.7 this is negative, e.g. (0.7-1)*1.75/2 = -0.2625, so limits are
         // widened, not narrowed.
-        var resultRatio = ((FatAssRatio - 1f) * PudNominalHeight) / 2f;
-
-        return resultRatio;
+        return ((FatAssRatio - 1f) * PudNominalHeight) / 2f;
     }
 
 	protected void SetPudAnimatorProperties(int ballHitStrength)
@@ -324,9 +322,7 @@ public class PudBehaviour : MonoBehaviour
             // Strength is floor(3*speed/6) capped at 3: speed 4 gives 2, speed 6 or more gives 3,
             // under 2 gives 0 and no animation.
             var ballMagnitude = rigidbody2D.velocity.magnitude / BallVelocityScaleRange;
-            var result = (int)Mathf.Floor(Mathf.Clamp(3 * ballMagnitude, 0f, 3f));
-
-            return result;
+            return (int)Mathf.Floor(Mathf.Clamp(3 * ballMagnitude, 0f, 3f));
 		}
 
 		return 0;
