@@ -64,7 +64,7 @@ public class BallCollisionProxy
 
 	private bool _collisionWithPudExist;
 
-	private bool _collisionWithWallExit;
+	private bool _collisionWithWallExist;
 
 	private CourtSide? _pudCourtSide;
 
@@ -75,7 +75,7 @@ public class BallCollisionProxy
 	public void ClearCollisions()
 	{
 		_collisionWithPudExist = false;
-		_collisionWithWallExit = false;
+		_collisionWithWallExist = false;
 		_pudCourtSide = null;
 		_wallType = null;
 	}
@@ -88,7 +88,7 @@ public class BallCollisionProxy
 
 	public void SaveWallCollision(WallType wallType)
 	{
-		_collisionWithWallExit = true;
+		_collisionWithWallExist = true;
 		_wallType = wallType;
 	}
 
@@ -119,8 +119,8 @@ public class BallCollisionProxy
 	/// </summary>
 	protected void DetectPotentialCollisionWithPud()
 	{
-		Vector2 vector2Ball = _ballTransform.position;
-		Vector2 vector2Pud = Vector2.zero;
+		Vector2 ballPosition = _ballTransform.position;
+		Vector2 pudPosition = Vector2.zero;
 
 		float pudScale = 1f;
 
@@ -133,14 +133,14 @@ public class BallCollisionProxy
 			if (_lastBallVelocity.x < -float.Epsilon && _ballRigidbody2D.velocity.x > float.Epsilon)
 			{
 				pudCourtSide = CourtSide.Left;
-				vector2Pud = _pudLeftTransform.position;
+				pudPosition = _pudLeftTransform.position;
 				pudScale = _pudLeftFatAssRatio;
 			
-				InternalDebug.Log(DebugLogLevel.Debug, DebugLogTag.BallBehaviour, string.Format("VELOCITY REVERSED -/+   {0} # {1}", vector2Ball.x.ToString("G6"), vector2Pud.x.ToString("G6")));
+				InternalDebug.Log(DebugLogLevel.Debug, DebugLogTag.BallBehaviour, string.Format("VELOCITY REVERSED -/+   {0} # {1}", ballPosition.x.ToString("G6"), pudPosition.x.ToString("G6")));
 				// The ball must be within 2.3 radii of the paddle, widened by one physics step of
 				// travel. With radius 0.5 and velocity 10 at a fixedDeltaTime of 0.02, the reach
 				// is 1.15 + 0.2 = 1.35.
-				if (vector2Ball.x < vector2Pud.x + _ballRadius*2.3f + _ballRigidbody2D.velocity.x*Time.fixedDeltaTime)
+				if (ballPosition.x < pudPosition.x + _ballRadius*2.3f + _ballRigidbody2D.velocity.x*Time.fixedDeltaTime)
 				{
 					InternalDebug.Log(DebugLogLevel.Debug, DebugLogTag.BallBehaviour, "HORIZONTAL PROXIMITY");
 				
@@ -154,11 +154,11 @@ public class BallCollisionProxy
 			if (_lastBallVelocity.x > float.Epsilon && _ballRigidbody2D.velocity.x < -float.Epsilon)
 			{
 				pudCourtSide = CourtSide.Right;
-				vector2Pud = _pudRightTransform.position;
+				pudPosition = _pudRightTransform.position;
 				pudScale = _pudRightFatAssRatio;
 				
-				InternalDebug.Log(DebugLogLevel.Debug, DebugLogTag.BallBehaviour, string.Format("VELOCITY REVERSED +/-   {0} # {1}", vector2Ball.x.ToString("G6"), vector2Pud.x.ToString("G6")));
-				if (vector2Ball.x > vector2Pud.x - _ballRadius*2.3f + _ballRigidbody2D.velocity.x*Time.fixedDeltaTime)
+				InternalDebug.Log(DebugLogLevel.Debug, DebugLogTag.BallBehaviour, string.Format("VELOCITY REVERSED +/-   {0} # {1}", ballPosition.x.ToString("G6"), pudPosition.x.ToString("G6")));
+				if (ballPosition.x > pudPosition.x - _ballRadius*2.3f + _ballRigidbody2D.velocity.x*Time.fixedDeltaTime)
 				{
 					InternalDebug.Log(DebugLogLevel.Debug, DebugLogTag.BallBehaviour, "HORIZONTAL PROXIMITY");
 
@@ -171,7 +171,7 @@ public class BallCollisionProxy
 		{
 			// The vertical window is paddle half-height times scale, plus corner reach, plus one
 			// step of vertical travel, so hits on a paddle's edge still count.
-			if (Mathf.Abs(vector2Ball.y - vector2Pud.y) < 0.839780f * pudScale + _pudEdgeReverseBounceBallRadius*2.3f + Mathf.Abs(_ballRigidbody2D.velocity.y) * Time.fixedDeltaTime)
+			if (Mathf.Abs(ballPosition.y - pudPosition.y) < 0.839780f * pudScale + _pudEdgeReverseBounceBallRadius*2.3f + Mathf.Abs(_ballRigidbody2D.velocity.y) * Time.fixedDeltaTime)
 			{
 				InternalDebug.Log(DebugLogLevel.Debug, DebugLogTag.BallBehaviour, "VERTICAL PROXIMITY");
 
@@ -193,7 +193,7 @@ public class BallCollisionProxy
 	
 	public void DetectCollisionWithWall(System.Action<WallType> onCollision)
 	{
-		if (_collisionWithWallExit)
+		if (_collisionWithWallExist)
 		{
 			onCollision(_wallType.Value);
 		}

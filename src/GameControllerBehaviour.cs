@@ -809,8 +809,7 @@ public class GameControllerBehaviour : MonoBehaviour
 
     protected GameObject SpawnGameObjectOffline(GameObject prefab, Transform placeHolder)
     {
-        GameObject result = Instantiate(prefab, placeHolder.position, placeHolder.rotation) as GameObject;
-        return result;
+        return Instantiate(prefab, placeHolder.position, placeHolder.rotation) as GameObject;
     }
 
     protected void SpawnBallOnline()
@@ -838,8 +837,7 @@ public class GameControllerBehaviour : MonoBehaviour
 
     protected GameObject SpawnGameObjectOnline(GameObject prefab, Transform placeHolder)
     {
-        GameObject result = Instantiate(prefab, placeHolder.position, placeHolder.rotation) as GameObject;
-        return result;
+        return Instantiate(prefab, placeHolder.position, placeHolder.rotation) as GameObject;
     }
 
     protected void InitializeSpawnedPudOnline(PudBehaviour pudBehaviour, bool isMine)
@@ -933,10 +931,10 @@ public class GameControllerBehaviour : MonoBehaviour
         if (withEffects)
         {
             loserGoalPost.Blink();
-            GameObject go = (GameObject)Instantiate(goalStarsEffectPrefab, winnerGoalPost.starsEffectPlaceholder.transform.position, Quaternion.identity);
-            Destroy(go, 1.5f);
-            GameObject go2 = (GameObject)Instantiate(goalTextEffectPrefab, goalTextEffectPlaceholder.transform.position, goalTextEffectPlaceholder.transform.rotation);
-            Destroy(go2, 0.5f);
+            GameObject goalStarsEffect = (GameObject)Instantiate(goalStarsEffectPrefab, winnerGoalPost.starsEffectPlaceholder.transform.position, Quaternion.identity);
+            Destroy(goalStarsEffect, 1.5f);
+            GameObject goalTextEffect = (GameObject)Instantiate(goalTextEffectPrefab, goalTextEffectPlaceholder.transform.position, goalTextEffectPlaceholder.transform.rotation);
+            Destroy(goalTextEffect, 0.5f);
         }
     }
     protected void SetGoalObjectCollisionEnabled(CourtSide courtSide, bool enabled)
